@@ -1,0 +1,24 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+
+using AvatarRun;
+
+namespace HarderPlatformer
+{
+    /// <summary>
+    /// Pairs an avatar animation player with whether it should loop.
+    /// </summary>
+    public class CustomAnim
+    {
+        public bool loop;
+        public CustomAvatarAnimation.CustomAvatarAnimationPlayer anim;
+
+        public CustomAnim(CustomAvatarAnimation.CustomAvatarAnimationPlayer a, bool l)
+        {
+            anim = a;
+            loop = l;
+        }
+    }
+}

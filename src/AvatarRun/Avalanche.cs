@@ -59,7 +59,7 @@ namespace AvatarRun
             }
 
             texture = AvatarDash.game.Content.Load<Texture2D>("AvatarDash/avalanche");
-            quadEffect = AvatarDash.game.Content.Load<Effect>("AvatarDash/simpleEffect");
+            quadEffect = AvatarDash.game.Content.Load<Effect>("AvatarDash/SimpleEffect");
             effect = AvatarDash.game.Content.Load<Effect>("AvatarDash/RimEffect");
 
             Model m = AvatarDash.game.Content.Load<Model>("AvatarDash/avalancheChunk");
@@ -67,10 +67,6 @@ namespace AvatarRun
             chunk.mesh = m.Meshes[0];
             chunk.mesh.MeshParts[0].Effect = effect;
             chunk.texture = AvatarDash.game.Content.Load<Texture2D>("AvatarDash/mountainDeco");
-
-            // Set on the device before the quad pass, because the chunk meshes drawn first leave
-            // their own vertex declaration in place.
-            vertDec = new VertexDeclaration(AvatarDash.game.mainGame.GraphicsDevice, VertexPositionTexture.VertexElements);
         }
 
         public void Update(GameTime gameTime)
@@ -120,29 +116,25 @@ namespace AvatarRun
                 chunk.mesh.Draw();
             }
 
-            AvatarDash.game.mainGame.GraphicsDevice.VertexDeclaration = vertDec;
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = texture;
 
             quadEffect.Parameters["View"].SetValue(camera.View);
             quadEffect.Parameters["Projection"].SetValue(camera.Projection);
             // Depth writes are off while the see-through snow quads are drawn so they do not hide
             // each other; the last line turns them back on for later drawing.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             quadEffect.Parameters["Fade"].SetValue(1f);
 
             for (int i = 0; i < quads.Count; ++i)
             {
                 quadEffect.Parameters["World"].SetValue(quads[i].world);
-                quadEffect.Begin();
-                quadEffect.CurrentTechnique.Passes[0].Begin();
+                quadEffect.CurrentTechnique.Passes[0].Apply();
                 // Each quad is drawn as two triangles straight from its own vertex array.
                 AvatarDash.game.mainGame.GraphicsDevice.DrawUserPrimitives<VertexPositionTexture>(PrimitiveType.TriangleList, quads[i].verts, 0, 2);
-                quadEffect.CurrentTechnique.Passes[0].End();
-                quadEffect.End();
             }
 
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -88,10 +89,17 @@ namespace AvatarRun
 
         public Game1 mainGame;
         List<GamePadState> lastStates = new List<GamePadState>();
+        // Game's constructor, which runs after these initializers, points MonoGame's keyboard at this
+        // never-run game's own key list, which nothing fills: Game1's is kept to point it back.
+        static readonly FieldInfo keyboardKeys = typeof(Keyboard).GetField("_keys", BindingFlags.Static | BindingFlags.NonPublic);
+        object mainGameKeys = keyboardKeys.GetValue(null);
 
         public AvatarDash( Game1 main)
         {
             mainGame = main;
+            keyboardKeys.SetValue(null, mainGameKeys);
+            // Finalizing this game's SDL platform would shut SDL down (window, pads) under Game1.
+            GC.SuppressFinalize(typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(this));
             graphics = new GraphicsDeviceManager(this);
             Content = new ContentManager(main.Content.ServiceProvider);
             Content.RootDirectory = "Content";
@@ -115,7 +123,9 @@ namespace AvatarRun
 
         public void Initialize()
         {
-            base.Initialize();
+            // Game.Initialize needs this game's own graphics device, which a game that never runs
+            // lacks; what it did for the components is done here.
+            foreach (IGameComponent component in Components) component.Initialize();
         }
 
 
@@ -813,7 +823,8 @@ namespace AvatarRun
                 lastStates[i] = GamePad.GetState((PlayerIndex)i);
             }
             awardSystem.Update(gameTime);
-            base.Update(gameTime);
+            // Game.Update updates the components only of a game that runs.
+            foreach (IUpdateable component in Components.OfType<IUpdateable>()) if (component.Enabled) component.Update(gameTime);
         }
 
         /// <summary>
@@ -831,7 +842,7 @@ namespace AvatarRun
             }
             else
             {
-                mainGame.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
                 if (menus.selectedTheme == 0)
                 {
                     waterEffect.Parameters["Time"].SetValue((float)gameTime.TotalGameTime.TotalSeconds);
@@ -853,7 +864,7 @@ namespace AvatarRun
                         continue;
                     }
                     //Draw the skybox and the water
-                    mainGame.GraphicsDevice.SetRenderTarget(0,renderTargets[p]);
+                    mainGame.GraphicsDevice.SetRenderTarget(renderTargets[p]);
                     mainGame.GraphicsDevice.Clear(Color.CornflowerBlue);
 
 
@@ -891,12 +902,12 @@ namespace AvatarRun
 
                         mountainSky.mesh.Draw();
                     }
-                    mainGame.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                    mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
 
                     players[p].Draw(renderTargets[p]);
 
-                    mainGame.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                    mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
                     //draw the islands - before the shark just to make the theming not hilarious
                     if (menus.selectedTheme == 0)
@@ -909,7 +920,7 @@ namespace AvatarRun
                         effect.Parameters["EyePos"].SetValue(players[p].camera.Position);
 
                         mainGame.GraphicsDevice.Textures[0] = island.texture;
-                        mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+                        mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                         for (int i = 0; i < islands.Count; i++)
                         {
                             // Scale first, then spin by the stored angle W, tip flat with the X
@@ -918,7 +929,7 @@ namespace AvatarRun
                             effect.Parameters["World"].SetValue(Matrix.CreateScale(new Vector3(2, 2, 1)) * Matrix.CreateRotationZ(islands[i].W) * Matrix.CreateRotationX(-1.57f) * Matrix.CreateTranslation(new Vector3(islands[i].X, islands[i].Y, islands[i].Z)));
                             island.mesh.Draw();
                         }
-                        mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+                        mainGame.GraphicsDevice.BlendState = BlendState.Opaque;
                         if (shark != null)
                             shark.Draw(players[p].camera);
                     }
@@ -954,7 +965,7 @@ namespace AvatarRun
                     }
                     else
                     {
-                        mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+                        mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
                         fogEffect.Parameters["World"].SetValue(Matrix.CreateScale(new Vector3(7, 3, 3)) * Matrix.CreateTranslation(new Vector3(players[p].camera.Position.X, 0, 0)) * Matrix.CreateRotationX(-1.57f));
                         fogEffect.Parameters["View"].SetValue(players[p].camera.View);
                         fogEffect.Parameters["Projection"].SetValue(players[p].camera.Projection);
@@ -1023,7 +1034,7 @@ namespace AvatarRun
                     }
                     if (paused && !players[p].gameOver)
                     {
-                        spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                        spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
                         spriteBatch.Draw(darken, new Rectangle(0, 0, 1280, 720), Color.White);
                         spriteBatch.Draw(pausedText, new Vector2(640, renderTargets[p].Height * 0.5f), null, Color.White, 0, new Vector2(pausedText.Width, pausedText.Height) * 0.5f, 1.0f, SpriteEffects.None, 0);
@@ -1033,7 +1044,7 @@ namespace AvatarRun
                 }
 
                 // Sets the back buffer as target so the player views can be composited on it.
-                mainGame.GraphicsDevice.SetRenderTarget(0, (RenderTarget2D)null);
+                mainGame.GraphicsDevice.SetRenderTarget((RenderTarget2D)null);
                 if (players.Count > 0)
                 {
 
@@ -1067,13 +1078,13 @@ namespace AvatarRun
                                 menus.switchTo(Screens.Stats);
                         }
                     }
-                    spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+                    spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
                     // Views are stacked vertically, for example at y = 0 and y = 360 for two
                     // players at 720 lines.
                     Vector2 offset = new Vector2(0, graphics.PreferredBackBufferHeight / players.Count);
                     for (int i = 0; i < players.Count; i++)
                     {
-                        spriteBatch.Draw(renderTargets[i].GetTexture(), offset * i, Color.White);
+                        spriteBatch.Draw(renderTargets[i], offset * i, Color.White);
                     }
                     spriteBatch.End();
                 }
@@ -1089,6 +1100,18 @@ namespace AvatarRun
             //Everything else
 
             base.Draw(gameTime);
+        }
+
+        // Game.Dispose would also shut down SDL (window, pads) and OpenAL, which Game1 goes on using:
+        // this game disposes only its components, its content and its own hidden window.
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                foreach (IDisposable component in Components.OfType<IDisposable>()) component.Dispose();
+                Content.Dispose();
+                ((IDisposable)Window).Dispose();
+            }
         }
 
         public void clearPlayers()
@@ -1125,7 +1148,7 @@ namespace AvatarRun
             renderTargets.Clear();
             for (int i = 0; i < players.Count; i++)
             {
-                RenderTarget2D rt = new RenderTarget2D(mainGame.GraphicsDevice, (int)renderSize.X, (int)renderSize.Y, 0, SurfaceFormat.Color, mainGame.GraphicsDevice.PresentationParameters.MultiSampleType, mainGame.GraphicsDevice.PresentationParameters.MultiSampleQuality, RenderTargetUsage.PreserveContents);
+                RenderTarget2D rt = new RenderTarget2D(mainGame.GraphicsDevice, (int)renderSize.X, (int)renderSize.Y, false, SurfaceFormat.Color, DepthFormat.Depth24, mainGame.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.PreserveContents);
                 players[i].UpdateAspectRatio(aspectRatio);
                 renderTargets.Add(rt);
             }

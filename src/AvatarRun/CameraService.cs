@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using AvatarCustomAnimationSample;
 using HarderPlatformer;
 
 namespace AvatarRun

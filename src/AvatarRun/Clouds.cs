@@ -64,7 +64,6 @@ namespace AvatarRun
                 positions.Add(new Vector3(-30 - AvatarDash.game.random.Next(10), AvatarDash.game.random.Next(15), 0));
                 velocities.Add(new Vector3((AvatarDash.game.random.Next(10) + 1) * .1f, 0, 0));
             }
-            vertDec = new VertexDeclaration(AvatarDash.game.mainGame.GraphicsDevice, VertexPositionTexture.VertexElements);
         }
 
         public void Update(GameTime gameTime)
@@ -86,10 +85,10 @@ namespace AvatarRun
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["Fade"].SetValue(1f);
 
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             // Depth writes are off so overlapping translucent clouds don't hide each other. Alpha
             // blending is left on afterwards.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             for (int i = 0; i < 4; i++)
             {
@@ -101,7 +100,7 @@ namespace AvatarRun
                 clouds[i].mesh.Draw();
             }
 
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

@@ -95,7 +95,7 @@ namespace AvatarRun
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["LightDir"].SetValue(new Vector3(0, 1, -1));
             effect.Parameters["WaterTint"].SetValue(0f);
-            effect.CommitChanges();
+            effect.CurrentTechnique.Passes[0].Apply();
 
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = texture;
             model.Meshes[0].Draw();

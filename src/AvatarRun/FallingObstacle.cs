@@ -182,7 +182,7 @@ namespace AvatarRun
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["LightDir"].SetValue(new Vector3(0, 1, -1));
             effect.Parameters["WaterTint"].SetValue((float)0);
-            effect.CommitChanges();
+            effect.CurrentTechnique.Passes[0].Apply();
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = texture;
 
             for (int i = 0; i < model.Meshes.Count; i++)

@@ -1031,7 +1031,7 @@ namespace AvatarRun
         /// </summary>
         public void Draw()
         {
-            AvatarDash.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            AvatarDash.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
             // The stats screen, and the buy screen reached from a trial run, leave out the menu
             // backdrop so the game scene behind them shows through.
@@ -1234,7 +1234,7 @@ namespace AvatarRun
                 // The sprite batch must end before the models are drawn, and depth testing is
                 // turned on so the 3D meshes sort correctly.
                 AvatarDash.game.spriteBatch.End();
-                AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferEnable = true;
+                AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
                 effect.Parameters["View"].SetValue(View);
                 effect.Parameters["Projection"].SetValue(Projection);
@@ -1263,7 +1263,7 @@ namespace AvatarRun
                 }
 
                 // The batch restarts so the padlock draws on top of the mountain model.
-                AvatarDash.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                AvatarDash.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 
                 if (Guide.IsTrialMode)
                 {

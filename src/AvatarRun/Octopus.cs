@@ -25,8 +25,6 @@ namespace AvatarRun
 
         public Octopus()
         {
-            vertDec = new VertexDeclaration(AvatarDash.game.mainGame.GraphicsDevice, VertexPositionTexture.VertexElements);
-
             float length = 20;
             //set up octopus arms
             baseRotation.Add(0.2f);
@@ -125,17 +123,16 @@ namespace AvatarRun
         //lets configure our graphics device's pipeline to draw our arms
         public void Draw(Camera camera)
         {
-            AvatarDash.game.mainGame.GraphicsDevice.VertexDeclaration = vertDec;
             effect.Parameters["View"].SetValue(camera.View);
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["Fade"].SetValue(1f);
 
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = texture;
 
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             // Depth writes are off so that blended edges of one arm do not hide the arms drawn
             // after it; they are turned back on at the end.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             for (int j = 0; j < arms.Count; j++)
             {
@@ -143,18 +140,15 @@ namespace AvatarRun
                 if (verts[j].Count > 2)
                 {
                     effect.Parameters["World"].SetValue(Matrix.CreateRotationZ(baseRotation[j]) * Matrix.CreateTranslation(basePos[j]));
-                    effect.Begin();
-                    effect.Techniques[0].Passes[0].Begin();
+                    effect.Techniques[0].Passes[0].Apply();
                     // A strip of N vertices holds N-2 triangles.
                     AvatarDash.game.mainGame.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip,
                         verts[j].ToArray(), 0, verts[j].Count - 2);
-                    effect.Techniques[0].Passes[0].End();
-                    effect.End();
 
                 }
             }
 
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

@@ -89,8 +89,6 @@ namespace AvatarRun
             {
                 this.gravity = Vector3.Zero;
             }
-
-            this.vertDec = new VertexDeclaration(AvatarDash.game.mainGame.GraphicsDevice, VertexPositionTexture.VertexElements);
         }
 
         public void Update(GameTime gameTime)
@@ -107,14 +105,13 @@ namespace AvatarRun
 
         public void Draw(Camera camera)
         {
-            AvatarDash.game.mainGame.GraphicsDevice.VertexDeclaration = this.vertDec;
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = texture;
             effect.Parameters["View"].SetValue(camera.View);
             effect.Parameters["Projection"].SetValue(camera.Projection);
 
             // Depth writes are off so overlapping particle quads do not cut each other out; they
             // are turned back on after the loop.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             for (int i = 0; i < particles.Count; i ++)
             {
                 if (particles[i].fade)
@@ -141,19 +138,15 @@ namespace AvatarRun
                         camera.Position, camera.Up, camera.Direction));
                 }
 
-                // Begin and End wrap each particle so its own Fade and World values reach the
+                // The pass is applied for each particle so its own Fade and World values reach the
                 // shader before its draw.
-                effect.Begin();
-                effect.CurrentTechnique.Passes[0].Begin();
+                effect.CurrentTechnique.Passes[0].Apply();
 
                 // Two triangles in a strip use the quad's four vertices.
                 AvatarDash.game.mainGame.GraphicsDevice.DrawUserPrimitives<VertexPositionTexture>
                     (PrimitiveType.TriangleStrip, particles[i].quad.verts, 0, 2);
-
-                effect.CurrentTechnique.Passes[0].End();
-                effect.End();
             }
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
     }
 }

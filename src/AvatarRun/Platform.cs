@@ -90,7 +90,7 @@ namespace AvatarRun
                 effect = AvatarDash.game.Content.Load<Effect>("AvatarDash/RimEffect");
                 depthEffect = AvatarDash.game.Content.Load<Effect>("AvatarDash/Depth");
 
-                debugEffect = new BasicEffect(AvatarDash.game.mainGame.GraphicsDevice, null);
+                debugEffect = new BasicEffect(AvatarDash.game.mainGame.GraphicsDevice);
                 debugEffect.World = Matrix.Identity;
 
                 // Indices 1..5 load assets deco1..deco5 into list slots 0..4, so the asset number
@@ -468,7 +468,7 @@ namespace AvatarRun
 
             // The constructor and Draw set up the effect parameters again on every call, because
             // one static effect is shared by every platform and every mesh.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             if (collapsable)
             {
                 effect.Parameters["Projection"].SetValue(camera.Projection);
@@ -505,15 +505,15 @@ namespace AvatarRun
                 if (AvatarDash.game.menus.selectedTheme == 0)
                 {
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = woodPlat.texture;
-                    // CommitChanges must follow the parameter and texture changes before each mesh
-                    // draw. Otherwise the draw inside an active effect pass uses the old values.
-                    effect.CommitChanges();
+                    // The pass is applied after the parameter and texture changes before each mesh
+                    // draw (mesh.Draw applies it again itself).
+                    effect.CurrentTechnique.Passes[0].Apply();
                     woodPlat.mesh.Draw();
                 }
                 else
                 {
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = ropeBridge.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     ropeBridge.mesh.Draw();
                 }
             }
@@ -545,33 +545,33 @@ namespace AvatarRun
                 if (AvatarDash.game.menus.selectedTheme == 0)
                 {
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = leftEndBeach.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     leftEndBeach.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(rightWorld);
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = rightEndBeach.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     rightEndBeach.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(midWorld);
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = middleBeach.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     middleBeach.mesh.Draw();
                 }
                 else
                 {
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = leftEndMountain.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     leftEndMountain.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(rightWorld);
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = rightEndMountain.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     rightEndMountain.mesh.Draw();
 
                     effect.Parameters["World"].SetValue(midWorld);
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = middleMountain.texture;
-                    effect.CommitChanges();
+                    effect.CurrentTechnique.Passes[0].Apply();
                     middleMountain.mesh.Draw();
                 }
 
@@ -595,7 +595,7 @@ namespace AvatarRun
                             effect.Parameters["World"].SetValue(decoWorld[i]);
                         }
                         AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = decoModels[decoIdx[i]].texture;
-                        effect.CommitChanges();
+                        effect.CurrentTechnique.Passes[0].Apply();
                         decoModels[decoIdx[i]].mesh.Draw();
                     }
                 }
@@ -607,7 +607,7 @@ namespace AvatarRun
                     {
                         effect.Parameters["World"].SetValue(decoWorld[i]);
                         AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = mountainDecoModels[decoIdx[i]].texture;
-                        effect.CommitChanges();
+                        effect.CurrentTechnique.Passes[0].Apply();
                         mountainDecoModels[decoIdx[i]].mesh.Draw();
                     }
                 }
@@ -619,13 +619,13 @@ namespace AvatarRun
                     if (AvatarDash.game.menus.selectedTheme == 0)
                     {
                         AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = arch.texture;
-                        effect.CommitChanges();
+                        effect.CurrentTechnique.Passes[0].Apply();
                         arch.mesh.Draw();
                     }
                     else
                     {
                         AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = snowArch.texture;
-                        effect.CommitChanges();
+                        effect.CurrentTechnique.Passes[0].Apply();
                         snowArch.mesh.Draw();
                     }
                 }

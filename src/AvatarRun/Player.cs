@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using AvatarCustomAnimation.Skinning;
-using AvatarCustomAnimation.Content;
 
 namespace AvatarRun
 {
@@ -191,10 +189,10 @@ namespace AvatarRun
             hudBackdrop = AvatarDash.game.Content.Load<Texture2D>("AvatarDash/hud");
             // PreserveContents keeps the rendered head in the target across frames, because it is
             // drawn only once and shown by the HUD from then on.
-            playerHead = new RenderTarget2D(AvatarDash.game.mainGame.GraphicsDevice, 64, 64, 1,
+            playerHead = new RenderTarget2D(AvatarDash.game.mainGame.GraphicsDevice, 64, 64, false,
                 SurfaceFormat.Color,
-                AvatarDash.game.mainGame.GraphicsDevice.PresentationParameters.MultiSampleType,
-                AvatarDash.game.mainGame.GraphicsDevice.PresentationParameters.MultiSampleQuality,
+                DepthFormat.Depth24,
+                AvatarDash.game.mainGame.GraphicsDevice.PresentationParameters.MultiSampleCount,
                 RenderTargetUsage.PreserveContents);
 
             sweatBar = AvatarDash.game.Content.Load<Texture2D>("AvatarDash/sweatBar");
@@ -372,8 +370,8 @@ namespace AvatarRun
 
             // Drawing redirects the device to the 64x64 head target. The caller has to restore its
             // own target afterwards, which Draw does right after calling this.
-            AvatarDash.game.mainGame.GraphicsDevice.SetRenderTarget(0, playerHead);
-            AvatarDash.game.mainGame.GraphicsDevice.Clear(Color.TransparentBlack);
+            AvatarDash.game.mainGame.GraphicsDevice.SetRenderTarget(playerHead);
+            AvatarDash.game.mainGame.GraphicsDevice.Clear(Color.Transparent);
 
             // The mugshot camera sits one unit down +Z looking at the origin. The 1 radian field
             // of view with aspect 1 matches the square 64x64 target.
@@ -388,7 +386,7 @@ namespace AvatarRun
             mugPos.Y -= (avatarDescription.Height - 1.43f);
             avatarRenderer.World = Matrix.CreateRotationY(mugshotRot) * Matrix.CreateTranslation(mugPos);
             avatarRenderer.Draw(animController.BoneTransforms, customExpression);
-            AvatarDash.game.mainGame.GraphicsDevice.SetRenderTarget(0, null);
+            AvatarDash.game.mainGame.GraphicsDevice.SetRenderTarget(null);
             mugshotDrawn = true;
 
             // Puts the gameplay view and projection back, because the avatar renderer is shared
@@ -892,7 +890,7 @@ namespace AvatarRun
                 if (!mugshotDrawn)
                 {
                     renderMugshot();
-                    AvatarDash.game.mainGame.GraphicsDevice.SetRenderTarget(0, rt);
+                    AvatarDash.game.mainGame.GraphicsDevice.SetRenderTarget(rt);
                 }
                 avatarRenderer.Draw(animController.BoneTransforms, customExpression);
             }
@@ -924,13 +922,13 @@ namespace AvatarRun
             shadowEffect.Parameters["View"].SetValue(camera.View);
             shadowEffect.Parameters["Projection"].SetValue(camera.Projection);
             shadowEffect.Parameters["Fade"].SetValue(shadowFade * 0.75f);
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             // Turns depth writes off so the translucent shadow doesn't hide things drawn after it,
             // then turns them back on. Alpha blending stays enabled after this.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = shadow.texture;
             shadow.mesh.Draw();
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 
         }
 
@@ -960,7 +958,7 @@ namespace AvatarRun
         /// </summary>
         public void drawHud(int idx)
         {
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             for (int i = 0; i < particleEmitters.Count; i++)
             {
                 particleEmitters[i].Draw(camera);
@@ -981,11 +979,11 @@ namespace AvatarRun
                     offset.Y = -60;
                 }
             }
-            AvatarDash.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+            AvatarDash.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             AvatarDash.game.spriteBatch.Draw(hudBackdrop, hudPos + offset, Color.White);
             if (mugshotDrawn)
             {
-                AvatarDash.game.spriteBatch.Draw(playerHead.GetTexture(), mugshotPos + offset, Color.White);
+                AvatarDash.game.spriteBatch.Draw(playerHead, mugshotPos + offset, Color.White);
             }
 
             AvatarDash.game.spriteBatch.DrawString(AvatarDash.game.hudFont, score.ToString("0."), scorePos + offset, Color.White);

@@ -204,7 +204,7 @@ namespace AvatarRun
             }
 
             // Parameter changes must be committed before the mesh is drawn.
-            effect.CommitChanges();
+            effect.CurrentTechnique.Passes[0].Apply();
 
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = model.texture;
             model.mesh.Draw();

@@ -51,7 +51,6 @@ namespace AvatarRun
                 verts[1].TextureCoordinate = new Vector2(0, 1);
                 verts[2].TextureCoordinate = new Vector2(1, 0);
                 verts[3].TextureCoordinate = new Vector2(0, 0);
-                vertDec = new VertexDeclaration(AvatarDash.game.mainGame.GraphicsDevice, VertexPositionTexture.VertexElements);
             }
             position = pos;
 
@@ -80,24 +79,18 @@ namespace AvatarRun
 
             // Depth writes are off so that transparent pixels do not hide things drawn later. They
             // are restored after drawing, but the blend states are left enabled.
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
+            AvatarDash.game.mainGame.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             // A type of 0 shows the +25 image, and any other value shows +50.
             if(type==0)
                 AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = plus25;
             else
                 AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = plus50;
-            AvatarDash.game.mainGame.GraphicsDevice.VertexDeclaration = vertDec;
-            effect.Begin();
-            effect.CurrentTechnique.Passes[0].Begin();
+            effect.CurrentTechnique.Passes[0].Apply();
             AvatarDash.game.mainGame.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, verts, 0, 2);
-            effect.CurrentTechnique.Passes[0].End();
-            effect.End();
 
-            AvatarDash.game.mainGame.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            AvatarDash.game.mainGame.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
         #endregion
     }

@@ -136,7 +136,7 @@ namespace AvatarRun
                 Matrix.CreateRotationY(finRot) * Matrix.CreateTranslation(finPos));
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = sharkFins.texture;
             // Needed after changing World between draws inside the same effect pass.
-            rimLight.CommitChanges();
+            rimLight.CurrentTechnique.Passes[0].Apply();
             sharkFins.mesh.Draw();
 
             // The two Z rotations add up to about pi/2, turning the body upright to point out of
@@ -144,7 +144,7 @@ namespace AvatarRun
             rimLight.Parameters["World"].SetValue(Matrix.CreateScale(4f) * Matrix.CreateRotationZ(3.14f) * 
                 Matrix.CreateRotationZ(-1.57f) * Matrix.CreateTranslation(sharkPos));
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = shark.texture;
-            rimLight.CommitChanges();
+            rimLight.CurrentTechnique.Passes[0].Apply();
             shark.mesh.Draw();
         }
     }

@@ -1,3 +1,5 @@
+using AvatarRun;
+
 namespace HarderPlatformer
 {
     /// <summary>

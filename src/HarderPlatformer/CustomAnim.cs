@@ -13,9 +13,9 @@ namespace HarderPlatformer
     public class CustomAnim
     {
         public bool loop;
-        public CustomAvatarAnimation.CustomAvatarAnimationPlayer anim;
+        public AvatarAnimationEx anim;
 
-        public CustomAnim(CustomAvatarAnimation.CustomAvatarAnimationPlayer a, bool l)
+        public CustomAnim(AvatarAnimationEx a, bool l)
         {
             anim = a;
             loop = l;

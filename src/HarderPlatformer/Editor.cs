@@ -60,7 +60,7 @@ namespace HarderPlatformer
             setSize(64, 16);
             cursorTexture = Game1.game.Content.Load<Texture2D>("grid_block");
             gridLine = Game1.game.Content.Load<Texture2D>("white");
-            font = Game1.game.Content.Load<SpriteFont>("menuFont");
+            font = Game1.game.Content.Load<SpriteFont>("MenuFont");
 
             Game1.game.theme = ArtTheme.Standard;
             Game1.game.level.loadArt();
@@ -692,7 +692,7 @@ namespace HarderPlatformer
 
         public void Draw()
         {
-            Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0)));
+            Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0)));
             for (int i = 0; i < width; i++)
             {
                 // Grid lines are 2 pixels wide and centred on each 64-pixel cell edge.
@@ -781,13 +781,11 @@ namespace HarderPlatformer
                     int posY = 235;
                     int scale = 3;
 
-                    Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                    Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
 
                     Game1.game.spriteBatch.Draw(gridLine, new Rectangle(365, 195, 550, 310), Color.Black);
 
-                    // Point filtering keeps the scaled-up thumbnails sharp. Linear filtering is
-                    // restored after the list is drawn.
-                    Game1.game.GraphicsDevice.SamplerStates[0].MagFilter = TextureFilter.Point;
+                    // Point filtering (PointClamp in Begin) keeps the scaled-up thumbnails sharp.
 
                     // Shows up to four thumbnails and scrolls so the selected one is the last
                     // visible one once the index passes 3.
@@ -817,7 +815,6 @@ namespace HarderPlatformer
 
                     Game1.game.spriteBatch.End();
 
-                    Game1.game.GraphicsDevice.SamplerStates[0].MagFilter = TextureFilter.Linear;
                     return;
                 }
 

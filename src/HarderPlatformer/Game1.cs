@@ -13,7 +13,7 @@ using Microsoft.Xna.Framework.Storage;
 using System.Xml.Serialization;
 using System.IO;
 
-using Utility;
+using static AvatarRun.Utility;
 
 namespace HarderPlatformer
 {
@@ -140,6 +140,7 @@ namespace HarderPlatformer
         public bool promptToRetryLoad;
         bool leaveMenus;
         Vector2 endLevelOffset = Vector2.Zero;
+        static RasterizerState scissorTest = new RasterizerState { ScissorTestEnable = true };
 
         public Game1()
         {
@@ -519,7 +520,7 @@ namespace HarderPlatformer
 
             editor = new Editor();
 
-            backbuffer = new RenderTarget2D(GraphicsDevice, 1280, 720, 0, SurfaceFormat.Color, game.GraphicsDevice.PresentationParameters.MultiSampleType, game.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+            backbuffer = new RenderTarget2D(GraphicsDevice, 1280, 720, true, SurfaceFormat.Color, game.GraphicsDevice.PresentationParameters.DepthStencilFormat, game.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
             polarEffect = Content.Load<Effect>("PolarEffect");
 
@@ -539,7 +540,7 @@ namespace HarderPlatformer
 
             
             //  Register an event handler to listen for media player state changes. 
-            MediaPlayer.MediaStateChanged += new System.EventHandler(updateMusic);
+            MediaPlayer.MediaStateChanged += new System.EventHandler<EventArgs>(updateMusic);
         }
 
         List<Song> dnfSong = new List<Song>();
@@ -1398,7 +1399,7 @@ namespace HarderPlatformer
             // through the effect.
             if (drawPolar)
             {
-                GraphicsDevice.SetRenderTarget(0, backbuffer);
+                GraphicsDevice.SetRenderTarget(backbuffer);
             }
 
             if (runningAvatarDash)
@@ -1420,8 +1421,8 @@ namespace HarderPlatformer
                     editor.Draw();
                     if (fadeIn || fadeOut)
                     {
-                        spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                        spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), new Color((byte)255, (byte)255, (byte)255, (byte)Math.Min(255f * fadeAmount, 255f)));
+                        spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                        spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)Math.Min(255f * fadeAmount, 255f)));
                         spriteBatch.End();
                     }
 
@@ -1456,21 +1457,21 @@ namespace HarderPlatformer
                     spriteBatch.End();
                 }
 
-                game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(-new Vector3(camPos.X, camPos.Y, 0)));
+                game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(-new Vector3(camPos.X, camPos.Y, 0)));
 
                 if (theme == ArtTheme.Inverted)
                 {
                     // The origin is measured from the count string rather than deathText, so a
                     // taunt is centred by the width of the count text.
-                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, new Color((byte)255, (byte)255, (byte)255, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
                 }
                 else if (theme == ArtTheme.Grid)
                 {
-                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, new Color((byte)255, (byte)255, (byte)255, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
                 }
                 else
                 {
-                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, new Color((byte)0, (byte)0, (byte)0, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied((byte)0, (byte)0, (byte)0, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
                 }
                 spriteBatch.End();
 
@@ -1480,7 +1481,7 @@ namespace HarderPlatformer
 
                 bloodParticles.Draw(Vector3.Zero);
 
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
                 Color textColor = Color.Red;
                 if (theme == ArtTheme.Color)
@@ -1567,13 +1568,10 @@ namespace HarderPlatformer
             }
             if (drawPolar)
             {
-                GraphicsDevice.SetRenderTarget(0, null);
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
-                polarEffect.Begin();
-                polarEffect.CurrentTechnique.Passes[0].Begin();
-                spriteBatch.Draw(backbuffer.GetTexture(), Vector2.Zero, Color.White);
-                polarEffect.CurrentTechnique.Passes[0].End();
-                polarEffect.End();
+                GraphicsDevice.SetRenderTarget(null);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                polarEffect.CurrentTechnique.Passes[0].Apply();
+                spriteBatch.Draw(backbuffer, Vector2.Zero, Color.White);
                 spriteBatch.End();
                 
             }
@@ -1585,7 +1583,7 @@ namespace HarderPlatformer
                 if (skippedLevel)
                 {
                     timeText = "Time: You skipped it, wimp.";
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                    spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                     spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.White);
                     spriteBatch.DrawString(hudFont, "Level: " + (currentLevel - 1), new Vector2(640 - hudFont.MeasureString("Level: " + (currentLevel - 1)).X * 0.5f, 200), Color.Black);
                     spriteBatch.DrawString(hudFont, timeText, new Vector2(640 - hudFont.MeasureString(timeText).X * 0.5f, 250), Color.Black);
@@ -1593,7 +1591,7 @@ namespace HarderPlatformer
                 }
                 else
                 {
-                    spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                    spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                     spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.White);
                     spriteBatch.DrawString(hudFont, "Level: " + (currentLevel - 1), new Vector2(640 - hudFont.MeasureString("Level: " + (currentLevel - 1)).X * 0.5f, 200), Color.Black);
                     spriteBatch.DrawString(hudFont, timeText, new Vector2(640 - hudFont.MeasureString(timeText).X * 0.5f, 250), Color.Black);
@@ -1643,8 +1641,8 @@ namespace HarderPlatformer
 
             if (paused)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), new Color((byte)255, (byte)255, (byte)255, (byte)128));
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)128));
 
                 float pauseY = 0;
                 if (player.deaths >= skipDeathCount  && currentLevel < maxLevels - 1)
@@ -1713,7 +1711,7 @@ namespace HarderPlatformer
 
             if (showUpsell && !showCantBuy)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
                 game.spriteBatch.Draw(mainMenu.block, new Rectangle(230, 150, 800, 500), Color.Black);
                 string upsellText = "You will not win.\nYou are not good enough...\n\nBuy this game now to continue\nproving your inferiority.\n\nPress A to Buy.\nPress B to return to Main Menu.";
@@ -1724,7 +1722,7 @@ namespace HarderPlatformer
 
             if (showCantBuy)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
                 game.spriteBatch.Draw(mainMenu.block, new Rectangle(270, 260, 740, 200), Color.Black);
                 string upsellText = "Your Xbox account is not permitted\n to purchase.  Please try with a\n different account.";
@@ -1736,9 +1734,9 @@ namespace HarderPlatformer
 
             if (wantSkip)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), new Color((byte)255, (byte)255, (byte)255, (byte)128));
+                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)128));
                 spriteBatch.Draw(game.white, new Rectangle(190, 250, 900, 190), Color.Black);
 
                 spriteBatch.DrawString(hudFont, "You're dieing a lot...", new Vector2(640 - hudFont.MeasureString("You're dieing a lot...").X * 0.5f, 260), Color.White);
@@ -1752,7 +1750,7 @@ namespace HarderPlatformer
             //FINISHED THE GAME!
             if (endOfGame)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
                 spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.White);
                 string text1 = "You Wi...You Wo...You Win.  There, I said it.";
                 string text2 = "Are you happy?  You didn't do as well";
@@ -1767,8 +1765,7 @@ namespace HarderPlatformer
 
                 //draw the rest of the stuff with a mask
                 game.GraphicsDevice.ScissorRectangle = new Rectangle(0, 290, 1280, 290);
-                game.GraphicsDevice.RenderState.ScissorTestEnable = true;
-                spriteBatch.Begin();
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, scissorTest);
                 if (gameData != null)
                 {
                     for (int i = 0; i < maxLevels; i++)
@@ -1784,7 +1781,6 @@ namespace HarderPlatformer
                     endLevelOffset.Y -= 30 * (float)gameTime.ElapsedGameTime.TotalSeconds;
                 }
                 spriteBatch.End();
-                game.GraphicsDevice.RenderState.ScissorTestEnable = false;
 
                 //draw the Press A after
                 spriteBatch.Begin();
@@ -1795,8 +1791,8 @@ namespace HarderPlatformer
             //Do you fade or fade in?  When you both fade in and out, you merely make things darker and darker.
             if (fadeIn || fadeOut)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), new Color((byte)255, (byte)255, (byte)255, (byte)Math.Min(255f * fadeAmount, 255f)));
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)Math.Min(255f * fadeAmount, 255f)));
                 spriteBatch.End();
             }
 
@@ -1827,7 +1823,7 @@ namespace HarderPlatformer
         public void drawGridStart()
         {
             GraphicsDevice.Clear(Color.Black);
-            game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(-new Vector3(camPos.X, camPos.Y, 0)));
+            game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearWrap, null, null, null, Matrix.CreateTranslation(-new Vector3(camPos.X, camPos.Y, 0)));
             int i;
 
             for (i = 0; i < glowBits.Count; i++)
@@ -1836,10 +1832,8 @@ namespace HarderPlatformer
                 // is centred on the bit's position.
                 spriteBatch.Draw(glowBits[i].texture, glowBits[i].position - new Vector2(512f, 512f), null, Color.White, 0, Vector2.Zero, 2.0f, SpriteEffects.None, 0f);
             }
-            // Wrap addressing lets the star rectangle, three level sizes across, tile the star
-            // textures. The 0.1 and 0.05 factors give two parallax layers.
-            game.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-            game.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+            // Wrap addressing (LinearWrap, set in Begin) lets the star rectangle, three level sizes
+            // across, tile the star textures. The 0.1 and 0.05 factors give two parallax layers.
             Rectangle starRect = new Rectangle(-level.width * 64, -level.height * 64, level.width * 64 * 3, level.height * 64 * 3);
 
             spriteBatch.Draw(stars1, new Vector2(-camPos.X * 0.1f - level.width * 64, -camPos.Y * 0.1f - level.height * 64), starRect, Color.White);

@@ -5,6 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Utility = AvatarRun.Utility;
 #endregion
 
 namespace HarderPlatformer
@@ -39,7 +40,6 @@ namespace HarderPlatformer
         public List<Vector2> spikes = new List<Vector2>();
         List<Vector3> lava = new List<Vector3>();
 
-        VertexDeclaration vertDec;
 
         Model blockModel;
         Model lavaModel;
@@ -357,11 +357,10 @@ namespace HarderPlatformer
                     bgParticles[j].Position = new Vector3(Game1.game.random.Next(width), Game1.game.random.Next(height), 0);
                     // Alpha starts at a random value from 0 to 254, so the particles fade out at
                     // staggered times.
-                    bgParticles[j].Color = new Color(255, 255, 255, (byte)Game1.game.random.Next(255));
+                    bgParticles[j].Color = new Color((byte)255, (byte)255, (byte)255, (byte)Game1.game.random.Next(255));
                    
                 }
 
-                vertDec = new VertexDeclaration(Game1.game.GraphicsDevice, VertexPositionColor.VertexElements);
                 findFillBlocks();
             }
 
@@ -428,34 +427,25 @@ namespace HarderPlatformer
 
                         
 
-                        Game1.game.GraphicsDevice.VertexDeclaration = vertDec;
                         Game1.game.GraphicsDevice.Textures[0] = bgParticleTexture;
                         // Additive blending is used for the particles; the later line puts back
-                        // InverseSourceAlpha for everything drawn after them.
-                        Game1.game.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+                        // alpha blending for everything drawn after them.
+                        Game1.game.GraphicsDevice.BlendState = BlendState.Additive;
 
-                        Game1.game.GraphicsDevice.RenderState.PointSizeMax = 500;
                         particleEffect.Parameters["View"].SetValue(Utility.Camera.View);
                         particleEffect.Parameters["Projection"].SetValue(Utility.Camera.Projection);
-                        Game1.game.GraphicsDevice.RenderState.PointSpriteEnable = true;
 
-                        particleEffect.Begin();
-                        particleEffect.CurrentTechnique.Passes[0].Begin();
-                        Game1.game.GraphicsDevice.DrawUserPrimitives(PrimitiveType.PointList, bgParticles, 0, bgParticles.Length);
-                        particleEffect.CurrentTechnique.Passes[0].End();
-                        particleEffect.End();
-                        // Point sprites are turned off again so later draws are not rendered as
-                        // sprites.
-                        Game1.game.GraphicsDevice.RenderState.PointSpriteEnable = false;
-                        Game1.game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                        particleEffect.CurrentTechnique.Passes[0].Apply();
+                        Game1.game.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleList, BloodParticles.PointsToQuads(bgParticles, 500), 0, bgParticles.Length * 2);
+                        Game1.game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
                     }
                 }
             }
 
             if (Game1.game.theme == ArtTheme.Simple3D || Game1.game.theme == ArtTheme.Color)
             {
-                Game1.game.GraphicsDevice.RenderState.DepthBufferEnable = true;
-                Game1.game.GraphicsDevice.RenderState.AlphaBlendEnable = true;
+                Game1.game.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
+                Game1.game.GraphicsDevice.BlendState = BlendState.AlphaBlend;
 
 
                 effect.Parameters["camPos"].SetValue(Utility.Camera.Position);
@@ -554,7 +544,7 @@ namespace HarderPlatformer
             {
                 // The translation by -camPos turns world pixels into screen space. Lava is never
                 // drawn with its second texture in the 2D themes.
-                Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None, Matrix.CreateTranslation(-
+                Game1.game.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(-
                         new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0.0f)));
 
 
@@ -593,7 +583,7 @@ namespace HarderPlatformer
                 Game1.game.spriteBatch.End();
 
                 // Blood goes in a separate batch so it always draws over the level sprites.
-                Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None, Matrix.CreateTranslation(-
+                Game1.game.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(-
                         new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0.0f)));
 
                 for (int i = 0; i < spikeBlood.Count; i++)

@@ -802,7 +802,7 @@ namespace HarderPlatformer
             if (onSplash)
             {
                 Game1.game.GraphicsDevice.Clear(Color.White);
-                Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(camPos));
+                Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(camPos));
 
                 Game1.game.spriteBatch.Draw(splash, Vector2.Zero, Color.White);
                 Game1.game.spriteBatch.DrawString(font, "Press Start to Begin", new Vector2(640, 580), Color.Black, 0, font.MeasureString("Press Start to Begin") * .5f, 1, 0, 0);
@@ -813,7 +813,7 @@ namespace HarderPlatformer
 
             #region MainMenu
             Game1.game.GraphicsDevice.Clear(Color.White);
-            Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(camPos));
+            Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.PointClamp, null, null, null, Matrix.CreateTranslation(camPos));
 
             // 20 tiles of 64 px fill the 1280 px width. Lava at Y 576 is the kill line checked in
             // Update.
@@ -969,8 +969,7 @@ namespace HarderPlatformer
             int levelY = 219;
             int scala = 3;
             
-            // Point filtering keeps the tiny level thumbnails sharp when drawn at 3x scale.
-            Game1.game.GraphicsDevice.SamplerStates[0].MagFilter = TextureFilter.Point;
+            // PointClamp (in Begin) keeps the tiny level thumbnails sharp when drawn at 3x scale.
             int totalWidth = -10;
             for (int i = levelStart; i <= levelEnd; i++)
             {
@@ -1166,8 +1165,8 @@ namespace HarderPlatformer
 
             if (checkUnlockAll)
             {
-                Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
-                Game1.game.spriteBatch.Draw(Game1.game.white, new Rectangle(0, 0, 1280, 720), new Color(255, 255, 255, 128));
+                Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
+                Game1.game.spriteBatch.Draw(Game1.game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied(255, 255, 255, 128));
                 Game1.game.spriteBatch.Draw(Game1.game.white, new Rectangle(130, 210, 1020, 240), Color.Black);
                 Game1.game.spriteBatch.DrawString(Game1.game.hudFont, "Do you want to unlock all levels and themes?", new Vector2(640 - Game1.game.hudFont.MeasureString("Do you want to unlock all levels and themes?").X * .5f, 250), Color.White);
                 Game1.game.spriteBatch.DrawString(Game1.game.hudFont, "B - No, I'll do it the real way        A - Yes, I'm a wimp", new Vector2(640 - Game1.game.hudFont.MeasureString("B - No, I'll do it the real way        A - Yes, I'm a wimp").X * .5f, 350), Color.Red);

@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
+using Utility = AvatarRun.Utility;
 
 namespace HarderPlatformer
 {
@@ -44,7 +45,6 @@ namespace HarderPlatformer
         float drag = .98f;
         Vector2 center = new Vector2(2, 2);
 
-        VertexDeclaration vertDec;
         List<VertexPositionColor> verts = new List<VertexPositionColor>();
         Effect effect;
 
@@ -52,7 +52,6 @@ namespace HarderPlatformer
         {
             texture = Game1.game.Content.Load<Texture2D>("blood");
 
-            vertDec = new VertexDeclaration(Game1.game.GraphicsDevice, VertexPositionColor.VertexElements);
             effect = Game1.game.Content.Load<Effect>("PointSpriteEffect");
         }
 
@@ -126,31 +125,17 @@ namespace HarderPlatformer
             {
                 // Returns before changing any device state when there is nothing to draw.
                 if (verts.Count == 0) return;
-                Game1.game.GraphicsDevice.VertexDeclaration = vertDec;
                 Game1.game.GraphicsDevice.Textures[0] = texture;
-
-                Game1.game.GraphicsDevice.RenderState.PointSizeMax = 5;
-                Game1.game.GraphicsDevice.RenderState.PointSizeMin = 4;
 
                 effect.Parameters["View"].SetValue(Utility.Camera.View);
                 effect.Parameters["Projection"].SetValue(Utility.Camera.Projection);
 
-                Game1.game.GraphicsDevice.RenderState.PointSpriteEnable = true;
-                Game1.game.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+                Game1.game.GraphicsDevice.BlendState = BlendState.Opaque;
 
-                effect.Begin();
-                effect.CurrentTechnique.Passes[0].Begin();
+                effect.CurrentTechnique.Passes[0].Apply();
 
-                Game1.game.GraphicsDevice.DrawUserPrimitives<VertexPositionColor>
-                (PrimitiveType.PointList, verts.ToArray(), 0, verts.Count);
-
-                effect.CurrentTechnique.Passes[0].End();
-                effect.End();
-
-                Game1.game.GraphicsDevice.RenderState.PointSpriteEnable = false;
-                // Turns point sprites off again and sets the destination blend for whatever draws
-                // next.
-                Game1.game.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                Game1.game.GraphicsDevice.DrawUserPrimitives<VertexPositionColorTexture>
+                (PrimitiveType.TriangleList, PointsToQuads(verts, 5), 0, verts.Count * 2);
 
                 return;
             }
@@ -158,7 +143,7 @@ namespace HarderPlatformer
             
             // Shifts world positions by the camera position plus camOffset so drops land in screen
             // space.
-            Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None,
+            Game1.game.spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, null, null, null, null,
                 Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0) + camOffset));
             for (int i = positions.Count - 1; i >= 0; i--)
             {
@@ -166,6 +151,28 @@ namespace HarderPlatformer
                     SpriteEffects.None, 0);
             }
             Game1.game.spriteBatch.End();
+        }
+
+        /// <summary>
+        /// XNA 4.0 has no point sprites: each point becomes a camera-facing square, size world
+        /// units across (pixels at z = -128), as two clockwise triangles, texture (0,0) top left.
+        /// </summary>
+        public static VertexPositionColorTexture[] PointsToQuads(IList<VertexPositionColor> points, float size)
+        {
+            Matrix view = Utility.Camera.View;
+            Vector3 right = new Vector3(view.M11, view.M21, view.M31) * size * 0.5f;
+            Vector3 up = new Vector3(view.M12, view.M22, view.M32) * size * 0.5f;
+            VertexPositionColorTexture[] quads = new VertexPositionColorTexture[points.Count * 6];
+            for (int i = 0; i < points.Count; i++)
+            {
+                Vector3 p = points[i].Position;
+                Color c = points[i].Color;
+                quads[i * 6] = new VertexPositionColorTexture(p - right + up, c, Vector2.Zero);
+                quads[i * 6 + 1] = quads[i * 6 + 4] = new VertexPositionColorTexture(p + right + up, c, Vector2.UnitX);
+                quads[i * 6 + 2] = quads[i * 6 + 3] = new VertexPositionColorTexture(p - right - up, c, Vector2.UnitY);
+                quads[i * 6 + 5] = new VertexPositionColorTexture(p + right - up, c, Vector2.One);
+            }
+            return quads;
         }
     }
 }

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Avatar;
+using Utility = AvatarRun.Utility;
 using Microsoft.Xna.Framework.Audio;
 
 namespace HarderPlatformer
@@ -80,7 +80,6 @@ namespace HarderPlatformer
 
 		public List<Vector2> positions = new List<Vector2>();
 
-		private VertexDeclaration ribbonDec;
 
 
 		private List<CustomAnim> customAnims = new List<CustomAnim>();
@@ -162,7 +161,6 @@ namespace HarderPlatformer
 				leg = Game1.game.Content.Load<Texture2D>("leprechaun_leg");
 				rainbow = Game1.game.Content.Load<Texture2D>("rainbow");
 
-				ribbonDec = new VertexDeclaration(Game1.game.GraphicsDevice, VertexPositionTexture.VertexElements);
 			}
 		}
 
@@ -538,20 +536,16 @@ namespace HarderPlatformer
 						}
 					}
 
-					Game1.game.GraphicsDevice.VertexDeclaration = ribbonDec;
 					Game1.game.GraphicsDevice.Textures[0] = rainbow;
 					effect.Parameters["View"].SetValue(Utility.Camera.View);
 					effect.Parameters["Projection"].SetValue(Utility.Camera.Projection);
 					effect.Parameters["World"].SetValue(Matrix.Identity);
-					effect.Begin();
-					effect.CurrentTechnique.Passes[0].Begin();
+					effect.CurrentTechnique.Passes[0].Apply();
 					Game1.game.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, vertices, 0, vertices.Length - 2);
-					effect.CurrentTechnique.Passes[0].End();
-					effect.End();
 				}
 
 
-				Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0) + camOffset));
+				Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0) + camOffset));
 
 				Game1.game.spriteBatch.Draw(leg, leprechaunOffset + position + (legPos  * .25f) + new Vector2(0, (float)Math.Cos(legRot + r) * 10 * .25f), null, Color.White, (float)Math.Sin(legRot + 3.14f) * .9f + .3f, legOrigin, .25f, spriteEffect, 1);
 
@@ -567,7 +561,7 @@ namespace HarderPlatformer
 			}
 			else
 			{
-				Game1.game.spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0) + camOffset));
+				Game1.game.spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, null, null, null, null, Matrix.CreateTranslation(-new Vector3(Game1.game.camPos.X, Game1.game.camPos.Y, 0) + camOffset));
 
 
 				Game1.game.spriteBatch.Draw(texture, position + new Vector2(32, 32), null, Color.White, 0, new Vector2(32, 32), shrink, SpriteEffects.None, 0);

@@ -99,7 +99,9 @@ namespace BloomPostprocess
 
         /// <summary>
         /// Sets the blur weights and offsets for one pass; dx and dy are one texel along that pass.
-        /// The centre sample comes first, then pairs on either side, each further out by a texel.
+        /// The centre sample comes first, then pairs on either side, each further out by two texels.
+        /// Each of those samples falls between two texels, placed so that linear filtering mixes the
+        /// two by their weights.
         /// </summary>
         void SetBlurEffectParameters(float dx, float dy)
         {
@@ -112,8 +114,10 @@ namespace BloomPostprocess
 
             for (int i = 0; i < sampleCount / 2; i++)
             {
-                float weight = Gaussian(i + 1);
-                Vector2 offset = new Vector2(dx, dy) * (i + 1);
+                float weight1 = Gaussian(i * 2 + 1);
+                float weight2 = Gaussian(i * 2 + 2);
+                float weight = weight1 + weight2;
+                Vector2 offset = new Vector2(dx, dy) * ((weight1 * (i * 2 + 1) + weight2 * (i * 2 + 2)) / weight);
 
                 sampleWeights[i * 2 + 1] = weight;
                 sampleWeights[i * 2 + 2] = weight;

@@ -151,6 +151,8 @@ namespace HarderPlatformer
             graphics.PreferredBackBufferHeight = 720;
             graphics.PreferredBackBufferWidth = 1280;
             graphics.PreferMultiSampling = true;
+            // MonoGame asks for 32 samples, which the device may refuse; XNA chose a count the device had.
+            graphics.PreparingDeviceSettings += (s, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
             graphics.ApplyChanges();
 
             // Create a new instance of GamerServicesComponent.

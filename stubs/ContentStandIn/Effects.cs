@@ -99,6 +99,7 @@ namespace ContentStandIn
             ("BloomCombine", null, CombinePS, "BloomIntensity:1 BaseIntensity:1 BloomSaturation:1 BaseSaturation:1 BaseTexture:t"),
             ("AvatarDash/SimpleEffect", MeshVS, FadePS, "World:m View:m Projection:m Fade:1"),
             ("AvatarDash/RimEffect", MeshVS, RimPS, "World:m View:m Projection:m EyePos:3 LightDir:3 WaterTint:1 FogTint:1"),
+            ("RimEffect", MeshVS, RimPS, "World:m View:m Projection:m EyePos:3 LightDir:3 WaterTint:1 FogTint:1"),
             ("AvatarDash/Water", MeshVS, TexturePS, "World:m View:m Projection:m EyePos:3 LightPos:3 Time:1"),
             ("AvatarDash/fogEffect", MeshVS, TexturePS, "World:m View:m Projection:m Time:1 layer:1"),
             ("AvatarDash/FullscreenBlur", null, ColorPS, ""),

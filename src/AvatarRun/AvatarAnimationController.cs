@@ -173,10 +173,9 @@ namespace AvatarRun
             }
             else
             {
-                // Only Roll returns to Run by itself. Its length is scaled by 30 over the frame
-                // rate, so at 40 fps a clip of length L ends after L*0.75 seconds.
+                // Only Roll returns to Run by itself, once it has played to its end.
                 if(currentAnimation.type == AvatarAnims.Roll)
-                if (animationTime.TotalSeconds > (currentAnimation.TotalLength*30)/currentAnimation.FramesPerSecond)
+                if (animationTime.TotalSeconds > currentAnimation.TotalLength)
                 {
                     Play(this.Animations[AvatarAnims.Run], 0);
                 }

@@ -415,6 +415,8 @@ namespace AvatarRun
                 players[i].sweatBadAmount = 0;
                 players[i].startRunning = true;
                 players[i].jumpCount = 0;
+                players[i].landings = 0;
+                players[i].deoderant = 0;
 
                 // The camera is offset from the player, and forceFinishMove snaps it there, so a
                 // new run does not pan in from the previous run's position.
@@ -515,6 +517,9 @@ namespace AvatarRun
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         public void Update(GameTime gameTime)
         {
+            // XACT lets finished cues go, and frees their voices, only here.
+            audioEngine.Update();
+
             //loop back the song if necessary
             if (currentSong == 0)
             {
@@ -736,7 +741,9 @@ namespace AvatarRun
                                 }
                             }
 
-                            deoderant[i1].Update(gameTime);
+                            // Once a frame, not once per player: it updates both players' state itself.
+                            if (i == 0)
+                                deoderant[i1].Update(gameTime);
 
                         }
                         //falling obstacles update

@@ -71,7 +71,7 @@ namespace AvatarRun
             for (int i = 0; i < 4; i++)
             {
                 positions[i] += velocities[i] * (float)(gameTime.ElapsedGameTime.TotalSeconds);
-                if (positions[i].X < -30)
+                if (positions[i].X > 30)
                 {
                     // On reset, Z is also randomised from 0 to 14, unlike the constructor.
                     positions[i] = new Vector3(-30 - AvatarDash.game.random.Next(10), AvatarDash.game.random.Next(15), AvatarDash.game.random.Next(15));

@@ -208,7 +208,7 @@ namespace AvatarRun
                 // Update only see players that have an entry.
                 for (int i = 0; i < 4; i++)
                 {
-                    collapseState.Add((PlayerIndex)i, state);
+                    collapseState.Add((PlayerIndex)i, new CollapseState { collapseHeight = state.collapseHeight, position = state.position, collapseWorld = state.collapseWorld });
                 }
                 // Draw falls back to this matrix for a player with no entry.
                 woodPlatWorld = state.collapseWorld;

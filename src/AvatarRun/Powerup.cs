@@ -124,7 +124,9 @@ namespace AvatarRun
             else if (type == PowerupType.ClearSweat)
             {
                 AvatarDash.game.soundBank.PlayCue("sip");
-                // Raises only the sweat decrease rate and is never restored here.
+                // Counts the bottle for the stats ("Water") and raises the sweat decrease rate,
+                // which is never restored here.
+                AvatarDash.game.players[id].deoderant++;
                 AvatarDash.game.players[id].sweatDecreaseAmount = 0.3f;
             }
         }

@@ -385,7 +385,7 @@ namespace HarderPlatformer
                 }
 
 
-                if (GamePad.GetState(Game1.game.playerIndex).IsButtonUp(Buttons.A))
+                if (GamePad.GetState(Game1.game.playerIndex).IsButtonUp(Buttons.A) && GamePad.GetState(Game1.game.playerIndex).IsButtonUp(Buttons.B))
                 {
                     canAdd = true;
                 }
@@ -419,7 +419,7 @@ namespace HarderPlatformer
                             spikes[cursor.X][cursor.Y] = false;
                             lava[cursor.X][cursor.Y] = true;
                         }
-                        else if (GamePad.GetState(Game1.game.playerIndex).IsButtonDown(Buttons.B) || Keyboard.GetState().IsKeyDown(Keys.F))
+                        else if ((GamePad.GetState(Game1.game.playerIndex).IsButtonDown(Buttons.B) && canAdd) || Keyboard.GetState().IsKeyDown(Keys.F))
                         {
                             blocks[cursor.X][cursor.Y] = false;
                             spikes[cursor.X][cursor.Y] = false;
@@ -587,9 +587,9 @@ namespace HarderPlatformer
                         currentItem = 4;
                     }
                 }
-                // canAdd stays false while the menu is open, so the A press that closes the menu
-                // cannot also place a block. It becomes true again only once A is released in edit
-                // mode.
+                // canAdd stays false while the menu is open, so the A or B press that closes the menu
+                // cannot also place or clear a block. It becomes true again only once A and B are
+                // released in edit mode.
                 canAdd = false;
                 return;
             }
@@ -643,8 +643,8 @@ namespace HarderPlatformer
 
         public void LoadTextures()
         {
-            // Thumbnails are rebuilt only when the count differs, so replacing a level in place
-            // keeps its old thumbnail.
+            // Thumbnails are rebuilt only when the count differs; saveThisLevel drops them when it
+            // replaces a level in place.
             if (textures.Count != levelCollection.levels.Count)
             {
                 textures.Clear();
@@ -671,9 +671,8 @@ namespace HarderPlatformer
         }
 
         /// <summary>
-        /// The first save of a level appends it, and later saves are meant to replace the last
-        /// entry. levelUnsaved is set only by clearThisLevel and is never cleared here, so every
-        /// save appends.
+        /// The first save of a level appends it, and later saves replace the last entry until
+        /// clearThisLevel starts a new level.
         /// </summary>
         void saveThisLevel()
         {
@@ -681,10 +680,12 @@ namespace HarderPlatformer
             {
                 LevelData level = this.toLevelData();
                 levelCollection.levels.Add(level);
+                levelUnsaved = false;
             }
             else
             {
                 levelCollection.levels[levelCollection.levels.Count - 1] = this.toLevelData();
+                textures.Clear();
             }
             SaveLevels();
             LoadTextures();

@@ -340,6 +340,11 @@ namespace HarderPlatformer
                         XmlSerializer serializer = new XmlSerializer(typeof(GameData));
 
                         gameData = (GameData)serializer.Deserialize(file);
+                        // XmlSerializer adds the saved entries after the defaults the GameData
+                        // constructor put in the lists (6 theme locks, 26 level flags), so only the
+                        // last 6 and 26 are kept: the saved ones, or the defaults if none were saved.
+                        gameData.themeLocked.RemoveRange(0, gameData.themeLocked.Count - 6);
+                        gameData.levelBeat.RemoveRange(0, gameData.levelBeat.Count - 26);
 
                         // Clamps a saved highestLevel that exceeds the current level count.
                         if (gameData.highestLevel > maxLevels)
@@ -726,7 +731,7 @@ namespace HarderPlatformer
                 else
                 {
 
-                    if (showCantBuy)
+                    if (showCantBuy && !beatLevel)
                     {
                         if (buttonJustPressed(Buttons.B) || buttonJustPressed(Buttons.A))
                         {
@@ -836,6 +841,7 @@ namespace HarderPlatformer
                             }
                             else if (pauseItem == 3 && currentLevel < maxLevels - 1)
                             {
+                                wantSkip = true;
                                 NextLevel();
                             }
 
@@ -1219,6 +1225,7 @@ namespace HarderPlatformer
                 {
                     level.startTime = (float)gameTime.TotalGameTime.TotalSeconds;
                     player.started = true;
+                    currentLevelTime = 0;
                     if (soundsOn)
                     {
                         startSfx.Play();
@@ -1773,7 +1780,7 @@ namespace HarderPlatformer
                     for (int i = 0; i < maxLevels; i++)
                     {
                         Color c = Color.Black;
-                        if (gameData.times[i] <= goldTimes[i])
+                        if (gameData.times[i] > 0 && gameData.times[i] <= goldTimes[i])
                         {
                             c = Color.Goldenrod;
                         }

@@ -1013,7 +1013,7 @@ namespace HarderPlatformer
                 {
                     Game1.game.spriteBatch.Draw(levelBack, new Rectangle(levelX - 2, levelY - 2 - Game1.game.editor.textures[i - offLimitsLevels].Height * scala / 2, Game1.game.editor.textures[i - offLimitsLevels].Width * scala + 4, Game1.game.editor.textures[i - offLimitsLevels].Height * scala + 4), doHeh);
 
-                    Game1.game.spriteBatch.DrawString(font, "User #" + (i + 1 - offLimitsLevels), new Vector2(levelX + levelTextures[i - offLimitsLevels].Width - font.MeasureString("User #" + (i + 1 - offLimitsLevels)).X * .5f, levelY + 32 * scala + 8), doHeh);
+                    Game1.game.spriteBatch.DrawString(font, "User #" + (i + 1 - offLimitsLevels), new Vector2(levelX + Game1.game.editor.textures[i - offLimitsLevels].Width - font.MeasureString("User #" + (i + 1 - offLimitsLevels)).X * .5f, levelY + 32 * scala + 8), doHeh);
                 }
 
                 // The next unplayed built-in level gets the "next" overlay and later ones get

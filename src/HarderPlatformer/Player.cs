@@ -279,12 +279,13 @@ namespace HarderPlatformer
 				if (shrink <= .05f)
 				{
 
+					int beaten = Game1.game.currentLevel;
 					Game1.game.NextLevel();
-					// NextLevel runs first, so this marks the level that is now current as beaten.
-					// The check guards the index past the final level.
-					if (Game1.game.currentLevel < Game1.game.maxLevels)
+					// NextLevel moves currentLevel on, so the level just beaten is the one kept before it.
+					// The check leaves out user levels, which have no flag.
+					if (beaten < Game1.game.maxLevels)
 					{
-						Game1.game.gameData.levelBeat[Game1.game.currentLevel] = true;
+						Game1.game.gameData.levelBeat[beaten] = true;
 						Game1.game.checkUnlocks();
 					}
 

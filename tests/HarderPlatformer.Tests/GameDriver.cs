@@ -119,6 +119,9 @@ namespace HarderPlatformer.Tests
             // Game.Dispose shuts SDL and OpenAL down for the whole process, which the next test's
             // game needs; the window and its device are let go without it.
             GC.SuppressFinalize(platform);
+            // MediaPlayer is static: this game's music handler must not play its unloaded songs later.
+            Microsoft.Xna.Framework.Media.MediaPlayer.MediaStateChanged -= Game.updateMusic;
+            Microsoft.Xna.Framework.Media.MediaPlayer.Stop();
             Game.Content.Unload();
         }
     }

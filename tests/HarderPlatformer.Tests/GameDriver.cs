@@ -47,6 +47,8 @@ namespace HarderPlatformer.Tests
             foreach (string name in new[] { "graphicsDevice", "deviceManager", "camera" })
                 typeof(AvatarRun.Utility).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Game = new Game1();
+            // One Update per frame, however slow the machine: frames then count game time.
+            Game.MaxElapsedTime = Game.TargetElapsedTime;
             Game.RunOneFrame();
             platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);

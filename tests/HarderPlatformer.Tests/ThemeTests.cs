@@ -41,7 +41,7 @@ namespace HarderPlatformer.Tests
                     Assert.Equal((ArtTheme)t, run.Game.theme);
                     run.Press(Buttons.A);
                     run.Until(() => !run.Game.inMainMenu, 10, "level 0");
-                    run.Frames(10);
+                    run.Frames(40);
                     Color[] frame = run.Screen();
                     Vector2 p = run.Game.player.position - new Vector2(run.Game.camPos.X, run.Game.camPos.Y);
                     Vector3 empty = At(frame, p, 84, 28), start = At(frame, p, 148, 28);

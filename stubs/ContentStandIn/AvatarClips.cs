@@ -9,8 +9,8 @@ namespace ContentStandIn
     {
         const int BoneCount = 71;
 
-        // Clip and frame count. Only Roll's length counts: the controller returns to Run after 75%
-        // of it (0.375 s at 40 fps). The others loop or hold a still pose, which needs two frames.
+        // Clip and frame count. Only Roll's length counts: the controller returns to Run at its end
+        // (0.5 s at 40 fps). The others loop or hold a still pose, which needs two frames.
         static readonly (string Name, int Frames)[] Clips =
         {
             ("avatar_run", 2), ("avatar_jump", 2), ("avatar_mugshot", 2),

@@ -11,15 +11,12 @@ namespace HarderPlatformer.Tests
 {
     public class EditorTests
     {
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
-
         // The right trigger (the pad's axis 5, released at its minimum), pulled for one frame.
         static void PullRightTrigger(GameDriver run)
         {
-            IntPtr pad = GameDriver.Field<IntPtr>(run, "pad");
-            SDL_JoystickSetVirtualAxis(pad, 5, 32767);
+            run.Axis(5, 32767);
             run.Frames(1);
-            SDL_JoystickSetVirtualAxis(pad, 5, -32768);
+            run.Axis(5, -32768);
             run.Frames(1);
         }
 

@@ -92,7 +92,13 @@ namespace HarderPlatformer.Tests
         /// <summary>Left stick X in -1..1 (right is positive).</summary>
         public void Stick(float x)
         {
-            SDL_JoystickSetVirtualAxis(pad, 0, (short)(x * 32767));
+            Axis(0, (short)(x * 32767));
+        }
+
+        /// <summary>Sets one of the pad's axes to SDL's raw value (see platform.md for the numbers).</summary>
+        public void Axis(int axis, short value)
+        {
+            SDL_JoystickSetVirtualAxis(pad, axis, value);
         }
 
         /// <summary>The frame on screen, as colours.</summary>

@@ -13,8 +13,6 @@ namespace HarderPlatformer.Tests
     /// <summary>Driving steps the menu and save tests share.</summary>
     static class Drive
     {
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
-
         /// <summary>A new game (on the given storage), past the splash with its save loaded.</summary>
         public static GameDriver ToMenu(string storageRoot = null)
         {
@@ -28,7 +26,7 @@ namespace HarderPlatformer.Tests
         public static void Stick(GameDriver run, float x, float y)
         {
             run.Stick(x);
-            SDL_JoystickSetVirtualAxis(GameDriver.Field<IntPtr>(run, "pad"), 1, (short)(-y * 32767));
+            run.Axis(1, (short)(-y * 32767));
         }
 
         /// <summary>From the main menu on Play: level select, level 0, intro away, run right and jump the block.</summary>

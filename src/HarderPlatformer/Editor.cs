@@ -158,9 +158,8 @@ namespace HarderPlatformer
 
         public void SaveLevels()
         {
-            // An empty collection is never written, so it cannot overwrite an existing file with
-            // no levels.
-            if (levelCollection == null || levelCollection.levels.Count == 0)
+            // An empty collection is written too, so deleting the last level empties the file.
+            if (levelCollection == null)
             {
                 return;
             }
@@ -474,6 +473,16 @@ namespace HarderPlatformer
                     if (Game1.game.buttonJustPressed(Buttons.A))
                     {
                         LoadLevelFromData(currentItem);
+                    }
+                    if (Game1.game.buttonJustPressed(Buttons.Y))
+                    {
+                        // The next save appends, so it cannot overwrite another saved level; the
+                        // list closes when its last level goes.
+                        levelCollection.levels.RemoveAt(currentItem);
+                        levelUnsaved = true;
+                        loading = levelCollection.levels.Count > 0;
+                        SaveLevels();
+                        LoadTextures();
                     }
                 }
                 else

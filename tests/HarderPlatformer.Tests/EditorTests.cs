@@ -49,6 +49,13 @@ namespace HarderPlatformer.Tests
             run.Press(Buttons.A);
         }
 
+        // The levels in levels.dat, as the editor saved them.
+        static List<LevelData> Saved(GameDriver run)
+        {
+            using (var stream = File.OpenRead(Path.Combine(run.StorageRoot, "HarderPlatformer", "levels.dat")))
+                return ((LevelCollection)new XmlSerializer(typeof(LevelCollection)).Deserialize(stream)).levels;
+        }
+
         [Fact]
         public void EditorPaintsPlaytestsSavesAndLoadsALevelThatLevelSelectPlaysAsAUserLevel()
         {
@@ -116,8 +123,7 @@ namespace HarderPlatformer.Tests
                 run.Press(Buttons.A);
                 Assert.Equal(26, run.Game.currentLevel);
                 Assert.Contains(new Vector3(768, 640, 0), GameDriver.Field<List<Vector3>>(run.Game.level, "blocks"));
-                using (var stream = File.OpenRead(file))
-                    Assert.Single(((LevelCollection)new XmlSerializer(typeof(LevelCollection)).Deserialize(stream)).levels);
+                Assert.Single(Saved(run));
             }
             using (var run = new GameDriver(root))
             {
@@ -136,6 +142,50 @@ namespace HarderPlatformer.Tests
                 Assert.Equal(2 * 64 + 2 * 14 + 2, blocks.Count);
                 Assert.Equal(new[] { new Vector2(576, 640) }, level.spikes);
                 Assert.Equal(new[] { new Vector3(640, 640, 0) }, GameDriver.Field<List<Vector3>>(level, "lava"));
+            }
+        }
+
+        [Fact]
+        public void YOnTheLoadListDeletesTheSelectedLevelFromTheListTheFileAndLevelSelect()
+        {
+            using (var run = new GameDriver())
+            {
+                Editor ed = OpenEditor(run);
+                Menu(run, 1);
+                Menu(run, 3);
+                Repeat(run, Buttons.DPadRight, 2);
+                run.Press(Buttons.A);
+                Menu(run, 2);
+                Assert.Equal(2, Saved(run).Count);
+                Menu(run, 1);
+                run.Press(Buttons.Y);
+                Assert.Single(ed.textures);
+                Assert.Contains(new Point(3, 1), Assert.Single(Saved(run)).blocks);
+                run.Press(Buttons.B);
+                run.Press(Buttons.B);
+                Menu(run, 4);
+                run.Press(Buttons.A);
+                run.Press(Buttons.DPadLeft);
+                run.Press(Buttons.A);
+                Assert.Equal(26, run.Game.currentLevel);
+                Assert.Contains(new Vector3(192, 64, 0), GameDriver.Field<List<Vector3>>(run.Game.level, "blocks"));
+            }
+        }
+
+        [Fact]
+        public void DeletingTheLastLevelClosesTheListEmptiesTheFileAndTheNextSaveAppends()
+        {
+            using (var run = new GameDriver())
+            {
+                Editor ed = OpenEditor(run);
+                Menu(run, 1);
+                Menu(run, 1);
+                run.Press(Buttons.Y);
+                Assert.False(GameDriver.Field<bool>(ed, "loading"));
+                Assert.Empty(Saved(run));
+                run.Press(Buttons.DPadDown);
+                run.Press(Buttons.A);
+                Assert.Single(Saved(run));
             }
         }
 

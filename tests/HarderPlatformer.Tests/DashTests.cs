@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using AvatarRun;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
@@ -16,44 +15,6 @@ namespace HarderPlatformer.Tests
 {
     public class DashTests
     {
-        /// <summary>A second SDL virtual pad, attached as GameDriver attaches the first.</summary>
-        internal sealed class Pad2 : IDisposable
-        {
-            [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-            [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-            [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-            [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
-            [DllImport("libSDL2-2.0.so.0")] static extern void SDL_JoystickClose(IntPtr joystick);
-            readonly GameDriver run;
-            readonly int device;
-            readonly IntPtr pad;
-
-            public Pad2(GameDriver run)
-            {
-                this.run = run;
-                device = SDL_JoystickAttachVirtual(1, 6, 15, 0);
-                pad = SDL_JoystickOpen(device);
-                run.Frames(2);
-            }
-
-            // SDL's button numbers: A 0, B 1.
-            public void Hold(Buttons b, bool down) { SDL_JoystickSetVirtualButton(pad, b == Buttons.A ? 0 : 1, (byte)(down ? 1 : 0)); }
-
-            public void Press(Buttons b)
-            {
-                Hold(b, true);
-                run.Frames(1);
-                Hold(b, false);
-                run.Frames(1);
-            }
-
-            public void Dispose()
-            {
-                SDL_JoystickClose(pad);
-                SDL_JoystickDetachVirtual(device);
-            }
-        }
-
         /// <summary>Waits for the screen with its window fully open: Avatar Dash's menus take input only then.</summary>
         internal static void Screen(GameDriver run, Screens s)
         {
@@ -71,8 +32,7 @@ namespace HarderPlatformer.Tests
         internal static AvatarDash EnterDash(GameDriver run)
         {
             heard.Clear();
-            run.Press(Buttons.A);
-            run.Until(() => !run.Game.mainMenu.onSplash, 60, "the main menu");
+            run.LeaveSplash();
             run.Press(Buttons.DPadUp);
             run.Press(Buttons.DPadUp);
             run.Press(Buttons.A);
@@ -82,7 +42,7 @@ namespace HarderPlatformer.Tests
         }
 
         /// <summary>From Game1's splash, or Avatar Dash's splash or main menu, to a run: the main menu item (0 Speed Run, 1 Survival), the theme, every pad joined.</summary>
-        internal static AvatarDash StartRun(GameDriver run, int item = 0, int theme = 0, Pad2 pad2 = null)
+        internal static AvatarDash StartRun(GameDriver run, int item = 0, int theme = 0, VirtualPad pad2 = null)
         {
             AvatarDash dash = run.Game.runningAvatarDash ? AvatarDash.game : EnterDash(run);
             if (dash.menus.currentScreen == Screens.Splash)
@@ -180,7 +140,7 @@ namespace HarderPlatformer.Tests
         public void PlayerJoinTakesTheFirstPadAsPlayerOneAndASecondPad(bool trial)
         {
             using (var run = new GameDriver())
-            using (var pad2 = new Pad2(run))
+            using (var pad2 = new VirtualPad(run))
             {
                 Guide.SimulateTrialMode = trial;
                 AvatarDash dash = EnterDash(run);
@@ -251,7 +211,7 @@ namespace HarderPlatformer.Tests
         public void TwoPlayersGetAViewEach()
         {
             using (var run = new GameDriver())
-            using (var pad2 = new Pad2(run))
+            using (var pad2 = new VirtualPad(run))
             {
                 Guide.SimulateTrialMode = false;
                 AvatarDash dash = StartRun(run, 0, 0, pad2);

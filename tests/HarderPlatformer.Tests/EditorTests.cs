@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.InteropServices;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -28,8 +27,7 @@ namespace HarderPlatformer.Tests
 
         static Editor OpenEditor(GameDriver run)
         {
-            run.Press(Buttons.A);
-            run.Until(() => run.Game.gameData != null && !run.Game.storageManager.loading, 120, "the save to load");
+            run.LeaveSplash();
             run.Press(Buttons.DPadDown);
             run.Press(Buttons.A);
             run.Until(() => run.Game.editing && !run.Game.fadeIn && !run.Game.fadeOut, 200, "the editor");

@@ -20,23 +20,11 @@ namespace HarderPlatformer.Tests
     /// </summary>
     public sealed class GameDriver : IDisposable
     {
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-        [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
-        [DllImport("libSDL2-2.0.so.0")] static extern void SDL_JoystickClose(IntPtr joystick);
-
-        static readonly Buttons[] ButtonOrder = { Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.BigButton,
-            Buttons.Start, Buttons.LeftStick, Buttons.RightStick, Buttons.LeftShoulder, Buttons.RightShoulder,
-            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight };
-
         public readonly Game1 Game;
         public readonly string StorageRoot;
         readonly MethodInfo pumpEvents;
         readonly object platform;
-        readonly int padDevice;
-        readonly IntPtr pad;
+        readonly VirtualPad pad;
 
         public GameDriver(string storageRoot = null)
         {
@@ -52,9 +40,7 @@ namespace HarderPlatformer.Tests
             Game.RunOneFrame();
             platform = typeof(Microsoft.Xna.Framework.Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game);
             pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
-            padDevice = SDL_JoystickAttachVirtual(1, 6, 15, 0);
-            pad = SDL_JoystickOpen(padDevice);
-            Frames(2);
+            pad = new VirtualPad(this);
         }
 
         /// <summary>Runs n frames: SDL's events first, then one Update and Draw, as the game's own loop does.</summary>
@@ -77,16 +63,20 @@ namespace HarderPlatformer.Tests
 
         public void Hold(Buttons button, bool down)
         {
-            SDL_JoystickSetVirtualButton(pad, Array.IndexOf(ButtonOrder, button), (byte)(down ? 1 : 0));
+            pad.Hold(button, down);
         }
 
         /// <summary>Presses and releases a button, one frame each.</summary>
         public void Press(Buttons button)
         {
-            Hold(button, true);
-            Frames(1);
-            Hold(button, false);
-            Frames(1);
+            pad.Press(button);
+        }
+
+        /// <summary>Presses A on the splash and waits for the saved best times and levels to load.</summary>
+        public void LeaveSplash()
+        {
+            Press(Buttons.A);
+            Until(() => !Game.mainMenu.onSplash && Game.gameData != null && !Game.storageManager.loading, 120, "the save to load");
         }
 
         /// <summary>Left stick X in -1..1 (right is positive).</summary>
@@ -98,7 +88,7 @@ namespace HarderPlatformer.Tests
         /// <summary>Sets one of the pad's axes to SDL's raw value (see platform.md for the numbers).</summary>
         public void Axis(int axis, short value)
         {
-            SDL_JoystickSetVirtualAxis(pad, axis, value);
+            pad.Axis(axis, value);
         }
 
         /// <summary>The frame on screen, as colours.</summary>
@@ -122,8 +112,7 @@ namespace HarderPlatformer.Tests
 
         public void Dispose()
         {
-            SDL_JoystickClose(pad);
-            SDL_JoystickDetachVirtual(padDevice);
+            pad.Dispose();
             // Game.Dispose shuts SDL and OpenAL down for the whole process, which the next test's
             // game needs; the window and its device are let go without it.
             GC.SuppressFinalize(platform);
@@ -131,6 +120,62 @@ namespace HarderPlatformer.Tests
             Microsoft.Xna.Framework.Media.MediaPlayer.MediaStateChanged -= Game.updateMusic;
             Microsoft.Xna.Framework.Media.MediaPlayer.Stop();
             Game.Content.Unload();
+        }
+    }
+
+    /// <summary>
+    /// An SDL virtual joystick attached as a game controller, which MonoGame's GamePad sees as a
+    /// connected pad; a press shows from the frame after it is set.
+    /// </summary>
+    public sealed class VirtualPad : IDisposable
+    {
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickDetachVirtual(int deviceIndex);
+        [DllImport("libSDL2-2.0.so.0")] static extern void SDL_JoystickClose(IntPtr joystick);
+
+        static readonly Buttons[] ButtonOrder = { Buttons.A, Buttons.B, Buttons.X, Buttons.Y, Buttons.Back, Buttons.BigButton,
+            Buttons.Start, Buttons.LeftStick, Buttons.RightStick, Buttons.LeftShoulder, Buttons.RightShoulder,
+            Buttons.DPadUp, Buttons.DPadDown, Buttons.DPadLeft, Buttons.DPadRight };
+
+        readonly GameDriver run;
+        readonly int device;
+        readonly IntPtr pad;
+
+        /// <summary>Attaches the pad to the driver's game, after its window exists.</summary>
+        public VirtualPad(GameDriver run)
+        {
+            this.run = run;
+            device = SDL_JoystickAttachVirtual(1, 6, 15, 0);
+            pad = SDL_JoystickOpen(device);
+            run.Frames(2);
+        }
+
+        public void Hold(Buttons button, bool down)
+        {
+            SDL_JoystickSetVirtualButton(pad, Array.IndexOf(ButtonOrder, button), (byte)(down ? 1 : 0));
+        }
+
+        /// <summary>Presses and releases a button, one frame each.</summary>
+        public void Press(Buttons button)
+        {
+            Hold(button, true);
+            run.Frames(1);
+            Hold(button, false);
+            run.Frames(1);
+        }
+
+        public void Axis(int axis, short value)
+        {
+            SDL_JoystickSetVirtualAxis(pad, axis, value);
+        }
+
+        public void Dispose()
+        {
+            SDL_JoystickClose(pad);
+            SDL_JoystickDetachVirtual(device);
         }
     }
 }

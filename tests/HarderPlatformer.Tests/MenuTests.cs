@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -17,8 +16,7 @@ namespace HarderPlatformer.Tests
         public static GameDriver ToMenu(string storageRoot = null)
         {
             var run = new GameDriver(storageRoot);
-            run.Press(Buttons.A);
-            run.Until(() => !run.Game.mainMenu.onSplash && !run.Game.storageManager.loading, 120, "the main menu");
+            run.LeaveSplash();
             return run;
         }
 

@@ -109,8 +109,7 @@ namespace HarderPlatformer.Tests
                     Directory.CreateDirectory(Path.Combine(run.StorageRoot, "HarderPlatformer"));
                     File.WriteAllText(Path.Combine(run.StorageRoot, "HarderPlatformer", "times.dat"), times);
                 }
-                run.Press(Buttons.A);
-                run.Until(() => run.Game.gameData != null && !run.Game.storageManager.loading, 120, "the load");
+                run.LeaveSplash();
                 GameData d = run.Game.gameData;
                 Assert.Equal(Enumerable.Repeat(-1f, 26), d.times);
                 Assert.Equal(0, d.deathCount + d.highestLevel);

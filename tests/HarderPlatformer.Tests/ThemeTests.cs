@@ -27,8 +27,7 @@ namespace HarderPlatformer.Tests
         {
             using (var run = new GameDriver())
             {
-                run.Press(Buttons.A);
-                run.Until(() => run.Game.gameData != null && !run.Game.storageManager.loading, 120, "the save to load");
+                run.LeaveSplash();
                 run.Game.gameData.unlockAllThemes = true;
                 for (int t = 0; t < 6; t++)
                 {
@@ -68,8 +67,7 @@ namespace HarderPlatformer.Tests
         {
             using (var run = new GameDriver())
             {
-                run.Press(Buttons.A);
-                run.Until(() => run.Game.gameData != null && !run.Game.storageManager.loading, 120, "the save to load");
+                run.LeaveSplash();
                 run.Press(Buttons.DPadUp);
                 run.Press(Buttons.DPadUp);
                 run.Hold(Buttons.A, true);

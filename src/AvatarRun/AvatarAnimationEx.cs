@@ -63,16 +63,16 @@ namespace AvatarRun
             int next_frame = begin_frame + 1;
 
             // Example at 30 fps with 60 frames and t=2.0: frame 60 is past the end. Looping turns
-            // it into frame 0 and keeps the fraction; otherwise playback holds on frame 59.
+            // it into frame 0; otherwise playback holds on frame 59.
             if (begin_frame + 1 >= nframes)
             {
                 if (loop)
                 {
-                    // This keeps only the fraction, so time well past the end wraps to the start
-                    // and not to the matching cycle position.
-                    frame -= begin_frame;
-                    begin_frame = 0;
-                    next_frame = begin_frame + 1;
+                    // Time past the end wraps to the matching position in the cycle, and the last
+                    // frame blends into frame 0.
+                    frame %= nframes;
+                    begin_frame = (int)frame;
+                    next_frame = (begin_frame + 1) % nframes;
                 }
                 else
                 {

@@ -41,9 +41,10 @@ namespace AvatarRun
         public List<bool> done = new List<bool>();
 
         /// <summary>
-        /// Shared by both players, so a second activation resets the countdown for both.
+        /// One countdown and one spring count per player, so each player gets the whole effect.
         /// </summary>
-        float powerupTimer;
+        List<float> powerupTimer = new List<float>();
+        List<PowerupType> types = new List<PowerupType>();
 
         Player owner;
 
@@ -65,6 +66,12 @@ namespace AvatarRun
 
             done.Add(false);
             done.Add(false);
+
+            powerupTimer.Add(0);
+            powerupTimer.Add(0);
+
+            types.Add(type);
+            types.Add(type);
 
             deletable.Add(false);
             deletable.Add(false);
@@ -112,14 +119,14 @@ namespace AvatarRun
         /// </summary>
         public void Activate(int id)
         {
-            powerupTimer = 0;
+            powerupTimer[id] = 0;
             AvatarDash.game.players[id].score += scoreValue;
             hit[id] = true;
             if (type == PowerupType.LowGravity)
             {
                 AvatarDash.game.players[id].gravity.Y = -31f;
                 // LowGravity halves gravity from -62 to -31 for ten seconds; Update restores -62.
-                powerupTimer = 10;//time of effect
+                powerupTimer[id] = 10;//time of effect
             }
             else if (type == PowerupType.ClearSweat)
             {
@@ -142,30 +149,31 @@ namespace AvatarRun
                 {
                     // Other types start at zero, so their effect fires on the first frame after
                     // Activate.
-                    powerupTimer -= (float)gameTime.ElapsedGameTime.TotalSeconds;
-                    if (powerupTimer <= 0)
+                    powerupTimer[i] -= (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    if (powerupTimer[i] <= 0)
                     {
-                        if (type == PowerupType.Spring)
+                        if (types[i] == PowerupType.Spring)
                         {
-                            // Only Spring sets done, so LowGravity and the other types keep
-                            // reaching this block every frame.
+                            // Spring and LowGravity set done, so their effect ends once; the
+                            // other types keep reaching this block every frame.
                             done[i] = true;
                             AvatarDash.game.players[i].jump(gameTime);
                         }
-                        else if (type == PowerupType.DoubleSpring)
+                        else if (types[i] == PowerupType.DoubleSpring)
                         {
                             AvatarDash.game.players[i].jump(gameTime);
                             // Each frame counts the type down one step, so TripleSpring gives
                             // three jumps on three frames.
-                            type = PowerupType.Spring;
+                            types[i] = PowerupType.Spring;
                         }
-                        else if (type == PowerupType.TripleSpring)
+                        else if (types[i] == PowerupType.TripleSpring)
                         {
-                            type = PowerupType.DoubleSpring;
+                            types[i] = PowerupType.DoubleSpring;
                             AvatarDash.game.players[i].jump(gameTime);
                         }
-                        else if (type == PowerupType.LowGravity)
+                        else if (types[i] == PowerupType.LowGravity)
                         {
+                            done[i] = true;
                             AvatarDash.game.players[i].gravity.Y = -62f;
                         }
 

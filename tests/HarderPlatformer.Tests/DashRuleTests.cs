@@ -71,6 +71,7 @@ namespace HarderPlatformer.Tests
             Assert.Equal(3f, clip.GetBoneTransformsForTime(10f / 30)[0].Translation.X, 4);
             clip.Loop = true;
             Assert.Equal(0.5f, clip.GetBoneTransformsForTime(4.5f / 30)[0].Translation.X, 4);
+            Assert.Equal(1.5f, clip.GetBoneTransformsForTime(9.5f / 30)[0].Translation.X, 4);
         }
 
         [Fact]
@@ -145,6 +146,17 @@ namespace HarderPlatformer.Tests
                 Assert.Equal(25f, bonus() - before, 0);
                 float sweat = p.sweatAmount;
                 run.Until(() => p.sweatAmount < sweat - 0.005f, 60, "the bottle to cool the sweat");
+
+                // A feather's low gravity ends once, and does not cancel a later feather's.
+                Powerup feather = new Powerup(p.position + new Vector3(-3, 1, 0), PowerupType.LowGravity);
+                GameDriver.Field<List<Powerup>>(dash, "deoderant").Add(feather);
+                run.Until(() => p.gravity.Y == -31f, 60, "the feather");
+                feather.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(10)));
+                Assert.Equal(-62f, p.gravity.Y);
+                feather = new Powerup(p.position + new Vector3(-3, 1, 0), PowerupType.LowGravity);
+                GameDriver.Field<List<Powerup>>(dash, "deoderant").Add(feather);
+                run.Until(() => p.gravity.Y == -31f, 60, "the second feather");
+                feather.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(10)));
 
                 dropOn(solid, 0.2f);
                 before = bonus();

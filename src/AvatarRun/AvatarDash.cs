@@ -264,6 +264,7 @@ namespace AvatarRun
 
             skyPlane = Content.Load<Texture2D>("AvatarDash/skyPlane");
             mountainRange = Content.Load<Texture2D>("AvatarDash/mountains");
+            foam = Content.Load<Texture2D>("AvatarDash/foam");
             waterNorm1 = Content.Load<Texture2D>("AvatarDash/waterNorm2");
             waterTint = Content.Load<Texture2D>("AvatarDash/waterTint");
 
@@ -1124,6 +1125,7 @@ namespace AvatarRun
         public void clearPlayers()
         {
             players.Clear();
+            foreach (RenderTarget2D view in renderTargets) view.Dispose();
             renderTargets.Clear();
         }
 
@@ -1152,6 +1154,7 @@ namespace AvatarRun
             // All targets are rebuilt because adding a player changes every view's height and
             // aspect ratio. For example, two players get 1280×360 views with an aspect of about
             // 3.56.
+            foreach (RenderTarget2D view in renderTargets) view.Dispose();
             renderTargets.Clear();
             for (int i = 0; i < players.Count; i++)
             {

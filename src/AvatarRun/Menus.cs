@@ -1094,7 +1094,7 @@ namespace AvatarRun
                     // Rows are 65 pixels apart. currentButton is compared with the slot i, not the
                     // texture index, so it matches the range checks in Update.
                     Vector2 temp = new Vector2(windowCenter.X, start + (i * 65));
-                    Vector2 origin = new Vector2(mainMenuButtonsN[index].Width * 0.5f, mainMenuButtonsN[i].Height * 0.5f);
+                    Vector2 origin = new Vector2(mainMenuButtonsN[index].Width * 0.5f, mainMenuButtonsN[index].Height * 0.5f);
 
                     if (currentButton == i)
                     {

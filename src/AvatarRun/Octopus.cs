@@ -41,9 +41,9 @@ namespace AvatarRun
 
                 for (int i = 0; i < 40; i++)
                 {
-                    // Points run from the base toward -X, spaced length/40 apart, so point 39 sits
-                    // 19.5 units from the base.
-                    tempArm.Add(basePos[j] - Vector3.UnitX * (i / 40f) * length);
+                    // Points run from the base (the origin here; Draw moves it to basePos) toward -X,
+                    // spaced length/40 apart, so point 39 sits 19.5 units from the base.
+                    tempArm.Add(-Vector3.UnitX * (i / 40f) * length);
                 }
                 arms.Add(tempArm);
                 verts.Add(new List<VertexPositionTexture>());

@@ -406,11 +406,13 @@ namespace AvatarRun
             {
                 LoadAvatar(gameTime);
             }
-            // A bitten player follows the shark's height and still moves, even after game over.
+            // A bitten player follows the shark's height and still moves, even after game over:
+            // moved here only where the in-game update below does not move him.
             if (sharkBit)
             {
                 position.Y = AvatarDash.game.shark.sharkPos.Y;
-                UpdateAvatarMovement(gameTime);
+                if ((gameOver && gameoverFade >= 1) || AvatarDash.game.menus.currentScreen != Screens.Ingame)
+                    UpdateAvatarMovement(gameTime);
             }
             // After game over, the fade rises by 0.025 per frame. Once it reaches 1, the rest of
             // the update is skipped.
@@ -940,7 +942,8 @@ namespace AvatarRun
                 shadowEffect.Parameters["Projection"].SetValue(camera.Projection);
                 shadowEffect.Parameters["World"].SetValue(Matrix.CreateScale(5) * Matrix.CreateRotationX(1.57f) * Matrix.CreateRotationY(3.14f) * Matrix.CreateTranslation(position + new Vector3(-0.5f,avatarDescription.Height * 0.5f,0f)));
                 shadowEffect.Parameters["Fade"].SetValue(1f);
-                // The smash texture alternates every 3 calls of smashCounter.
+                // The smash texture alternates every 3 calls.
+                smashCounter++;
                 if (smashCounter % 6 < 3)
                 {
                     AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = smashTextures[0];

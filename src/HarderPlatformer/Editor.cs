@@ -213,14 +213,19 @@ namespace HarderPlatformer
                             container = Game1.game.storageManager.Device.OpenContainer(Game1.game.containerName);
                             String path = Path.Combine(container.Path, "levels.dat");
 
-                            if (File.Exists(path))
+                            // Written beside the old file and moved over it once complete, so a
+                            // failure leaves the saved levels as they were.
+                            String newPath = path + ".new";
+                            if (File.Exists(newPath))
                             {
-                                File.Delete(path);
+                                File.Delete(newPath);
                             }
 
-                            openStream = File.Create(path);
+                            openStream = File.Create(newPath);
                             XmlSerializer xmlSer = new XmlSerializer(typeof(LevelCollection));
                             xmlSer.Serialize(openStream, levelCollection);
+                            openStream.Close();
+                            File.Move(newPath, path, true);
                         }
                     }
                     catch (Exception)
@@ -389,10 +394,10 @@ namespace HarderPlatformer
                     canAdd = true;
                 }
 
-                // The cursor is clamped to 1..width-1 and 1..height-1, so it can reach the right
-                // and bottom border cells but never the left or top ones.
-                cursor.X = Math.Min(Math.Max(cursor.X, 1), width - 1);
-                cursor.Y = Math.Min(Math.Max(cursor.Y, 1), height - 1);
+                // The cursor is clamped to 1..width-2 and 1..height-2, so it never reaches the
+                // border cells.
+                cursor.X = Math.Min(Math.Max(cursor.X, 1), width - 2);
+                cursor.Y = Math.Min(Math.Max(cursor.Y, 1), height - 2);
 
                 // No tile may be painted within 32 pixels of the start line or the goal on either
                 // axis. This keeps those markers from being covered by blocks, spikes or lava.

@@ -104,7 +104,7 @@ namespace HarderPlatformer
             avatarDash.LoadContent();
 
             spriteBatch.Begin();
-            spriteBatch.DrawString(wallFont, "Loading Avatar Dash", wallFont.MeasureString("Loading Avatar Dash") * 0.5f + new Vector2(1280 * 0.5f, 720 * 0.5f), Color.Red);
+            spriteBatch.DrawString(wallFont, "Loading Avatar Dash", new Vector2(1280 * 0.5f, 720 * 0.5f) - wallFont.MeasureString("Loading Avatar Dash") * 0.5f, Color.Red);
             spriteBatch.End();
         }
         #endregion
@@ -442,18 +442,21 @@ namespace HarderPlatformer
 
                         string filepath = Path.Combine(container.Path, "times.dat");
 
-                        // The old file is deleted before being recreated, so a failure between
-                        // these steps loses the previous save.
-                        if (File.Exists(filepath))
+                        // Written beside the old file and moved over it once complete, so a
+                        // failure leaves the previous save as it was.
+                        string newPath = filepath + ".new";
+                        if (File.Exists(newPath))
                         {
-                            File.Delete(filepath);
+                            File.Delete(newPath);
                         }
 
-                        file = File.Create(filepath);
+                        file = File.Create(newPath);
 
                         XmlSerializer serializer = new XmlSerializer(typeof(GameData));
 
                         serializer.Serialize(file, gameData);
+                        file.Close();
+                        File.Move(newPath, filepath, true);
                     }
                 }
                 catch(Exception)
@@ -1289,7 +1292,7 @@ namespace HarderPlatformer
                     break;
                 }
                 
-                dist = player.rayDown.Intersects(level.spikeCollision[i]);
+                dist = player.rayRight.Intersects(level.spikeCollision[i]);
                 rayLen = player.rayLength * 0.7f;
                 if (dist < rayLen && dist != null)
                 {
@@ -1301,7 +1304,7 @@ namespace HarderPlatformer
                     break;
                 }
 
-                dist = player.rayDown.Intersects(level.spikeCollision[i]);
+                dist = player.rayLeft.Intersects(level.spikeCollision[i]);
                 rayLen = player.rayLength * 0.7f;
                 if (dist < rayLen && dist != null)
                 {

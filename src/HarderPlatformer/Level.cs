@@ -352,9 +352,8 @@ namespace HarderPlatformer
 
                 for (int j = 0; j < bgParticles.Length; j++)
                 {
-                    // The first particles are placed using width and height in cells, but the ones
-                    // respawned in Draw use pixel ranges.
-                    bgParticles[j].Position = new Vector3(Game1.game.random.Next(width), Game1.game.random.Next(height), 0);
+                    // Placed across the whole level in pixels, as the ones respawned in Draw are.
+                    bgParticles[j].Position = new Vector3(Game1.game.random.Next(width * gridSize), Game1.game.random.Next(height * gridSize), 0);
                     // Alpha starts at a random value from 0 to 254, so the particles fade out at
                     // staggered times.
                     bgParticles[j].Color = new Color((byte)255, (byte)255, (byte)255, (byte)Game1.game.random.Next(255));

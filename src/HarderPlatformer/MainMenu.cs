@@ -514,8 +514,9 @@ namespace HarderPlatformer
                     if (stickTimer <= 0.0f)
                     {
                         stickTimer = 0.5f;
-                        currentItem -= Math.Sign(stickState.Y);
-                        currentOptionsItem -= Math.Sign(stickState.Y);
+                        // Wrapped here too, as the D-pad's moves are above.
+                        currentItem = (currentItem - Math.Sign(stickState.Y) + 6) % 6;
+                        currentOptionsItem = (currentOptionsItem - Math.Sign(stickState.Y) + 3) % 3;
                         currentLevelVert -= Math.Sign(stickState.Y);
                         if (!Guide.IsTrialMode && currentItem == 2)
                         {
@@ -960,7 +961,7 @@ namespace HarderPlatformer
             // last valid combined index.
             int userLevels = Game1.game.editor.textures.Count - 1;
             int levelEnd = Math.Min(levelStart + 4, offLimitsLevels + userLevels);
-            if (levelEnd == levelTextures.Count - 1)
+            if (levelEnd == offLimitsLevels + userLevels)
             {
                 levelStart = levelEnd - 4;
             }
@@ -970,21 +971,20 @@ namespace HarderPlatformer
             int scala = 3;
             
             // PointClamp (in Begin) keeps the tiny level thumbnails sharp when drawn at 3x scale.
-            int totalWidth = -10;
+            int totalWidth = -20;
             for (int i = levelStart; i <= levelEnd; i++)
             {
                 if (i < offLimitsLevels)
                 {
-                    totalWidth += levelTextures[i].Width * scala + 10;
+                    totalWidth += levelTextures[i].Width * scala + 20;
                 }
                 else
                 {
-                    totalWidth += Game1.game.editor.textures[i - offLimitsLevels].Width * scala + 10;
+                    totalWidth += Game1.game.editor.textures[i - offLimitsLevels].Width * scala + 20;
                 }
             }
             // Centres the strip within the level-select screen (one screen width to the right),
-            // using the widths with 10 px gaps. Drawing below advances by 20 px per thumbnail, so
-            // the drawn strip is wider than the width measured here.
+            // using the widths with the 20 px gaps that drawing below advances by.
             levelX = 640 - totalWidth / 2;
             levelX += 1280;
 

@@ -555,7 +555,7 @@ namespace HarderPlatformer
                 {
                     // A harder push repeats faster. At full tilt the 0.5 timer drains in 0.5
                     // seconds, and at 0.5 tilt it takes one second.
-                    stickTimer -= (float)Math.Abs(leftStick.Y) * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    stickTimer -= Math.Abs(leftStick.Y) * (float)gameTime.ElapsedGameTime.TotalSeconds;
                     if (stickTimer <= 0)
                     {
                         stickTimer = 0.5f;
@@ -837,57 +837,57 @@ namespace HarderPlatformer
 
                 Game1.game.spriteBatch.Draw(gridLine, new Rectangle(415, 195, 450, 310), Color.Black);
 
-                int padding = 235;
+                int menuY = 235;
 
                 if (currentItem == 0)
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Playtest Level", new Vector2(640, padding), Color.Red, 0, font.MeasureString("Playtest Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Playtest Level", new Vector2(640, menuY), Color.Red, 0, font.MeasureString("Playtest Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Playtest Level", new Vector2(640, padding), Color.White, 0, font.MeasureString("Playtest Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Playtest Level", new Vector2(640, menuY), Color.White, 0, font.MeasureString("Playtest Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
 
                 // With no saved levels, Load is drawn grey and cannot be highlighted.
                 if (levelCollection.levels.Count == 0)
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Load Level", new Vector2(640, padding + 55), Color.Gray, 0, font.MeasureString("Load Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Load Level", new Vector2(640, menuY + 55), Color.Gray, 0, font.MeasureString("Load Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else if (currentItem == 1)
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Load Level", new Vector2(640, padding + 55), Color.Red, 0, font.MeasureString("Load Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Load Level", new Vector2(640, menuY + 55), Color.Red, 0, font.MeasureString("Load Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Load Level", new Vector2(640, padding + 55), Color.White, 0, font.MeasureString("Load Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Load Level", new Vector2(640, menuY + 55), Color.White, 0, font.MeasureString("Load Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
 
                 if (currentItem == 2)
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Save Level", new Vector2(640, padding + 110), Color.Red, 0, font.MeasureString("Save Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Save Level", new Vector2(640, menuY + 110), Color.Red, 0, font.MeasureString("Save Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Save Level", new Vector2(640, padding + 110), Color.White, 0, font.MeasureString("Save Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Save Level", new Vector2(640, menuY + 110), Color.White, 0, font.MeasureString("Save Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
 
 
                 if (currentItem == 3)
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Clear Level", new Vector2(640, padding + 165), Color.Red, 0, font.MeasureString("Clear Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Clear Level", new Vector2(640, menuY + 165), Color.Red, 0, font.MeasureString("Clear Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Clear Level", new Vector2(640, padding + 165), Color.White, 0, font.MeasureString("Clear Level") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Clear Level", new Vector2(640, menuY + 165), Color.White, 0, font.MeasureString("Clear Level") * 0.5f, 1, SpriteEffects.None, 0);
                 }
 
                 if (currentItem == 4)
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Return to Main Menu", new Vector2(640, padding + 220), Color.Red, 0, font.MeasureString("Return to Main Menu") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Return to Main Menu", new Vector2(640, menuY + 220), Color.Red, 0, font.MeasureString("Return to Main Menu") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.DrawString(font, "Return to Main Menu", new Vector2(640, padding + 220), Color.White, 0, font.MeasureString("Return to Main Menu") * 0.5f, 1, SpriteEffects.None, 0);
+                    Game1.game.spriteBatch.DrawString(font, "Return to Main Menu", new Vector2(640, menuY + 220), Color.White, 0, font.MeasureString("Return to Main Menu") * 0.5f, 1, SpriteEffects.None, 0);
                 }
 
                 Game1.game.spriteBatch.End();

@@ -1221,10 +1221,9 @@ namespace HarderPlatformer
             if (!player.started)
             {
                 float? collDist = player.rayRight.Intersects(level.startCollision);
-                float rayLen = player.rayLength;
                 // A lifted comparison with a null distance is false, so the null check only
                 // restates that. A hit must be strictly within the ray length.
-                if (collDist < rayLen && collDist != null)
+                if (collDist < player.rayLength && collDist != null)
                 {
                     level.startTime = (float)gameTime.TotalGameTime.TotalSeconds;
                     player.started = true;
@@ -1238,17 +1237,13 @@ namespace HarderPlatformer
             else if (!player.ended)
             {
                 float? collR = player.rayRight.Intersects(level.endCollision);
-                float rayLenR = player.rayLength;
                 float? collD = player.rayDown.Intersects(level.endCollision);
-                float rayLenD = player.rayLength;
                 float? collL = player.rayLeft.Intersects(level.endCollision);
-                float rayLenL = player.rayLength;
                 float? collU = player.rayUp.Intersects(level.endCollision);
-                float rayLenU = player.rayLength;
 
                 // The end is detected from any of the four directions, but the start only through
                 // the right-facing ray.
-                if ((collR < rayLenR && collR != null) || (collD < rayLenD && collD != null) || (collL < rayLenL && collL != null) || (collU < rayLenU && collU != null))
+                if ((collR < player.rayLength && collR != null) || (collD < player.rayLength && collD != null) || (collL < player.rayLength && collL != null) || (collU < player.rayLength && collU != null))
                 {
                     if (playingEditor)
                     {
@@ -1319,9 +1314,8 @@ namespace HarderPlatformer
             for (int i = level.lavaCollision.Count - 1; i >= 0; i--)
             {
                 float? dist = player.rayDown.Intersects(level.lavaCollision[i]);
-                float rayLen = player.rayLength;
                 // Lava uses <= where spikes use <, so touching lava at exactly ray length kills.
-                if (dist <= rayLen && dist != null)
+                if (dist <= player.rayLength && dist != null)
                 {
                     player.kill();
                     break;
@@ -1434,7 +1428,7 @@ namespace HarderPlatformer
                     if (fadeIn || fadeOut)
                     {
                         spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-                        spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)Math.Min(255f * fadeAmount, 255f)));
+                        spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied(255, 255, 255, (byte)Math.Min(255f * fadeAmount, 255f)));
                         spriteBatch.End();
                     }
 
@@ -1475,15 +1469,15 @@ namespace HarderPlatformer
                 {
                     // The origin is measured from the count string rather than deathText, so a
                     // taunt is centred by the width of the count text.
-                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied(255, 255, 255, 50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
                 }
                 else if (theme == ArtTheme.Grid)
                 {
-                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied(255, 255, 255, 50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
                 }
                 else
                 {
-                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied((byte)0, (byte)0, (byte)0, (byte)50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
+                    spriteBatch.DrawString(wallFont, deathText, new Vector2(level.width * 64, level.height * 64) * 0.5f, Color.FromNonPremultiplied(0, 0, 0, 50), 0f, wallFont.MeasureString("Died " + (totalDeaths) + " times") * 0.5f, 1.0f, SpriteEffects.None, 0f);
                 }
                 spriteBatch.End();
 
@@ -1503,11 +1497,11 @@ namespace HarderPlatformer
                 }
                 else if (theme == ArtTheme.Grid)
                 {
-                    textColor = new Color((byte)0, (byte)162, (byte)255); // 00A2FF
+                    textColor = new Color(0, 162, 255); // 00A2FF
                 }
                 else if (theme == ArtTheme.Rainbow)
                 {
-                    textColor = new Color((byte)231, (byte)168, (byte)3); //E7A803
+                    textColor = new Color(231, 168, 3); //E7A803
                 }
                 float Xstart = 915;
 
@@ -1654,7 +1648,7 @@ namespace HarderPlatformer
             if (paused)
             {
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)128));
+                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied(255, 255, 255, 128));
 
                 float pauseY = 0;
                 if (player.deaths >= skipDeathCount  && currentLevel < maxLevels - 1)
@@ -1748,7 +1742,7 @@ namespace HarderPlatformer
             {
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)128));
+                spriteBatch.Draw(game.white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied(255, 255, 255, 128));
                 spriteBatch.Draw(game.white, new Rectangle(190, 250, 900, 190), Color.Black);
 
                 spriteBatch.DrawString(hudFont, "You're dieing a lot...", new Vector2(640 - hudFont.MeasureString("You're dieing a lot...").X * 0.5f, 260), Color.White);
@@ -1804,7 +1798,7 @@ namespace HarderPlatformer
             if (fadeIn || fadeOut)
             {
                 spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-                spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied((byte)255, (byte)255, (byte)255, (byte)Math.Min(255f * fadeAmount, 255f)));
+                spriteBatch.Draw(white, new Rectangle(0, 0, 1280, 720), Color.FromNonPremultiplied(255, 255, 255, (byte)Math.Min(255f * fadeAmount, 255f)));
                 spriteBatch.End();
             }
 

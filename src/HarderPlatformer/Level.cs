@@ -98,14 +98,14 @@ namespace HarderPlatformer
                 for (int y = mask.Height - 1; y >= 0; y--)
                 {
                     // reads colors in and places with pixel = 1 grid
-                    int n2 = x + y * mask.Width;
-                    c = data[n2];
+                    int index = x + y * mask.Width;
+                    c = data[index];
                     // Only the RGB channels are tested and every match is exact, so alpha is
                     // ignored and any colour that matches no case leaves its cell at the enum
                     // default.
                     if (c.R == 255 && c.G == 255 && c.B == 255)
                     {
-                        contents[n2] = GridContent.Empty;
+                        contents[index] = GridContent.Empty;
                     }
                     else if (c.R == 128 && c.G == 128 && c.B == 128)
                     {
@@ -116,29 +116,29 @@ namespace HarderPlatformer
                         Game1.game.player.startPosition = new Vector2(x * gridSize + 1, y * gridSize + 1);
 
                         // The spawn cell is empty space; it gets no collision box.
-                        contents[n2] = GridContent.Empty;
+                        contents[index] = GridContent.Empty;
                     }
                     else if (c.R == 0 && c.G == 0 && c.B == 0)
                     {
-                        contents[n2] = GridContent.Block;
+                        contents[index] = GridContent.Block;
                         blockCollision.Add(createCol(x, y));
                         blocks.Add(new Vector3(x * gridSize, y * gridSize, 0));
                     }
                     else if (c.R == 255 && c.G == 128 && c.B == 0)
                     {
-                        contents[n2] = GridContent.Lava;
+                        contents[index] = GridContent.Lava;
                         lava.Add(new Vector3(x * gridSize, y * gridSize, 0));
                         lavaCollision.Add(createCol(x, y));
                     }
                     else if (c.R == 255 && c.G == 0 && c.B == 0)
                     {
-                        contents[n2] = GridContent.Spike;
+                        contents[index] = GridContent.Spike;
                         spikeCollision.Add(createCol(x, y));
                         spikes.Add(new Vector2(x * gridSize, y * gridSize));
                     }
                     else if (c.R == 0 && c.G == 255 && c.B == 0)
                     {
-                        contents[n2] = GridContent.Start;
+                        contents[index] = GridContent.Start;
                         // Only one start and one goal are kept: a later green or blue pixel
                         // overwrites an earlier one.
                         startCollision = createCol(x, y);
@@ -146,7 +146,7 @@ namespace HarderPlatformer
                     }
                     else if (c.R == 0 && c.G == 0 && c.B == 255)
                     {
-                        contents[n2] = GridContent.End;
+                        contents[index] = GridContent.End;
                         endCollision = createCol(x, y);
                         end = new Vector2(x * gridSize, y * gridSize);
                     }
@@ -254,10 +254,10 @@ namespace HarderPlatformer
             start = Game1.game.editor.start;
             end = Game1.game.editor.end;
 
-            // Start and end are pixel positions; rounding them divided by 64 gives the cell for
-            // the box, e.g. X 130 gives cell 2. This uses 64 directly, not gridSize.
-            startCollision = createCol((int)Math.Round(start.X / 64), (int)Math.Round(start.Y / 64));
-            endCollision = createCol((int)Math.Round(end.X / 64), (int)Math.Round(end.Y / 64));
+            // Start and end are pixel positions; rounding them divided by gridSize gives the cell
+            // for the box, e.g. X 130 gives cell 2.
+            startCollision = createCol((int)Math.Round(start.X / gridSize), (int)Math.Round(start.Y / gridSize));
+            endCollision = createCol((int)Math.Round(end.X / gridSize), (int)Math.Round(end.Y / gridSize));
         }
 
         /// <summary>

@@ -370,25 +370,25 @@ namespace HarderPlatformer
                             // Steps the theme left past locked themes, wrapping from 0 to 5. The
                             // loop ends only if at least one of the six themes is unlocked;
                             // Standard is the starting theme and is never shown with a lock.
-                            int heh = (int)Game1.game.theme;
-                            heh--;
-                            if (heh < 0)
+                            int themeIndex = (int)Game1.game.theme;
+                            themeIndex--;
+                            if (themeIndex < 0)
                             {
-                                heh = 5;
+                                themeIndex = 5;
                             }
-                            while (Game1.game.gameData.themeLocked[heh])
+                            while (Game1.game.gameData.themeLocked[themeIndex])
                             {
-                                heh--;
-                                if (heh < 0)
+                                themeIndex--;
+                                if (themeIndex < 0)
                                 {
-                                    heh = 5;
+                                    themeIndex = 5;
                                 }
                             }
-                            if (heh >= 6)
+                            if (themeIndex >= 6)
                             {
-                                heh = 0;
+                                themeIndex = 0;
                             }
-                            Game1.game.theme = (ArtTheme)heh;
+                            Game1.game.theme = (ArtTheme)themeIndex;
                         }
                     }
                     else if (buttonJustPressed(Buttons.DPadRight))
@@ -399,25 +399,25 @@ namespace HarderPlatformer
                         }
                         else if (currentLevelVert == 1)
                         {
-                            int heh = (int)Game1.game.theme;
-                            heh++;
-                            if (heh > 5)
+                            int themeIndex = (int)Game1.game.theme;
+                            themeIndex++;
+                            if (themeIndex > 5)
                             {
-                                heh = 0;
+                                themeIndex = 0;
                             }
-                            while (Game1.game.gameData.themeLocked[heh])
+                            while (Game1.game.gameData.themeLocked[themeIndex])
                             {
-                                heh++;
-                                if (heh > 5)
+                                themeIndex++;
+                                if (themeIndex > 5)
                                 {
-                                    heh = 0;
+                                    themeIndex = 0;
                                 }
                             }
-                            if (heh < 0)
+                            if (themeIndex < 0)
                             {
-                                heh = 5;
+                                themeIndex = 5;
                             }
-                            Game1.game.theme = (ArtTheme)heh;
+                            Game1.game.theme = (ArtTheme)themeIndex;
                         }
                     }
                     // Holding the stick past the 0.3 dead zone repeats horizontal moves. Deeper
@@ -436,37 +436,37 @@ namespace HarderPlatformer
                             }
                             else if (currentLevelVert == 1)
                             {
-                                int heh = (int)Game1.game.theme;
-                                heh += Math.Sign(stickState.X);
-                                if (heh > 5)
+                                int themeIndex = (int)Game1.game.theme;
+                                themeIndex += Math.Sign(stickState.X);
+                                if (themeIndex > 5)
                                 {
-                                    heh = 0;
+                                    themeIndex = 0;
                                 }
-                                else if (heh < 0)
+                                else if (themeIndex < 0)
                                 {
-                                    heh = 5;
+                                    themeIndex = 5;
                                 }
-                                while (Game1.game.gameData.themeLocked[heh])
+                                while (Game1.game.gameData.themeLocked[themeIndex])
                                 {
-                                    heh += Math.Sign(stickState.X);
-                                    if (heh > 5)
+                                    themeIndex += Math.Sign(stickState.X);
+                                    if (themeIndex > 5)
                                     {
-                                        heh = 0;
+                                        themeIndex = 0;
                                     }
-                                    else if (heh < 0)
+                                    else if (themeIndex < 0)
                                     {
-                                        heh = 5;
+                                        themeIndex = 5;
                                     }
                                 }
-                                if (heh >= 6)
+                                if (themeIndex >= 6)
                                 {
-                                    heh = 0;
+                                    themeIndex = 0;
                                 }
-                                else if (heh < 0)
+                                else if (themeIndex < 0)
                                 {
-                                    heh = 5;
+                                    themeIndex = 5;
                                 }
-                                Game1.game.theme = (ArtTheme)heh;
+                                Game1.game.theme = (ArtTheme)themeIndex;
                             }
                         }
                     }
@@ -672,45 +672,45 @@ namespace HarderPlatformer
                     if (change > 0)
                     {
                         Console.WriteLine(nextJump);
-                        int heh = (nextJump++);
+                        int impulseIndex = nextJump++;
 
                         // Step 3 down (Options to Dash) is replaced by impulse 5, and nextJump
                         // jumps to 5.
-                        if (heh == 3)
+                        if (impulseIndex == 3)
                         {
-                            heh = 5;
+                            impulseIndex = 5;
                             nextJump = 5;
                         }
 
                         if (Guide.IsTrialMode && newCurrentItem == 2)
                         {
-                            heh = 2;
+                            impulseIndex = 2;
                         }
 
-                        playerVel = jumpDownImpulse[heh];
+                        playerVel = jumpDownImpulse[impulseIndex];
 
-                        System.Diagnostics.Trace.WriteLine("down" + heh + " " + nextJump);
+                        System.Diagnostics.Trace.WriteLine("down" + impulseIndex + " " + nextJump);
                     }
                     else if (change < 0)
                     {
-                        int heh = (nextJump--);
+                        int impulseIndex = nextJump--;
 
                         // Going up from index 4 uses impulse 2 and resets nextJump to 1, the
                         // reverse of the skip taken on the way down.
-                        if (heh == 4)
+                        if (impulseIndex == 4)
                         {
-                            heh = 2;
+                            impulseIndex = 2;
                             nextJump = 1;
                         }
 
                         if (Guide.IsTrialMode && newCurrentItem == 2)
                         {
-                            heh = 2;
+                            impulseIndex = 2;
                         }
 
-                        playerVel = jumpUpImpulse[heh];
+                        playerVel = jumpUpImpulse[impulseIndex];
 
-                        System.Diagnostics.Trace.WriteLine("up" + heh + " " + nextJump);
+                        System.Diagnostics.Trace.WriteLine("up" + impulseIndex + " " + nextJump);
                     }
 
                     // Clamps nextJump to 0 to 5, the valid indices into both impulse lists.
@@ -956,31 +956,31 @@ namespace HarderPlatformer
             // Shows up to five level thumbnails centred near the current one, starting two to its
             // left.
             int levelStart = Math.Max(currentLevel - 2, 0);
-            int offLimitsLevels = levelTextures.Count;
-            // This is the editor level count minus one, so offLimitsLevels + userLevels is the
+            int builtInLevels = levelTextures.Count;
+            // This is the editor level count minus one, so builtInLevels + userLevels is the
             // last valid combined index.
             int userLevels = Game1.game.editor.textures.Count - 1;
-            int levelEnd = Math.Min(levelStart + 4, offLimitsLevels + userLevels);
-            if (levelEnd == offLimitsLevels + userLevels)
+            int levelEnd = Math.Min(levelStart + 4, builtInLevels + userLevels);
+            if (levelEnd == builtInLevels + userLevels)
             {
                 levelStart = levelEnd - 4;
             }
 
             int levelX = 200;
             int levelY = 219;
-            int scala = 3;
+            int scale = 3;
             
             // PointClamp (in Begin) keeps the tiny level thumbnails sharp when drawn at 3x scale.
             int totalWidth = -20;
             for (int i = levelStart; i <= levelEnd; i++)
             {
-                if (i < offLimitsLevels)
+                if (i < builtInLevels)
                 {
-                    totalWidth += levelTextures[i].Width * scala + 20;
+                    totalWidth += levelTextures[i].Width * scale + 20;
                 }
                 else
                 {
-                    totalWidth += Game1.game.editor.textures[i - offLimitsLevels].Width * scala + 20;
+                    totalWidth += Game1.game.editor.textures[i - builtInLevels].Width * scale + 20;
                 }
             }
             // Centres the strip within the level-select screen (one screen width to the right),
@@ -991,81 +991,81 @@ namespace HarderPlatformer
             Game1.game.spriteBatch.DrawString(font, taunts[currentTaunt], new Vector2(1920 - font.MeasureString(taunts[currentTaunt]).X / 2, 63), new Color(180, 180, 180));
             Game1.game.spriteBatch.Draw(levelBack, new Rectangle(1280 + 120, -600 + 719, 1040, 250), Color.Black);
 
-            Color doHeh = Color.White;
+            Color frameColor = Color.White;
             for (int i = levelStart; i <= levelEnd; i++)
             {
                 if (currentLevel == i && currentLevelVert == 0)
                 {
-                    doHeh = Color.Red;
+                    frameColor = Color.Red;
                 }
                 else
                 {
-                    doHeh = Color.White;
+                    frameColor = Color.White;
                 }
 
-                if (i < offLimitsLevels)
+                if (i < builtInLevels)
                 {
-                    Game1.game.spriteBatch.Draw(levelBack, new Rectangle(levelX - 2, levelY - 2 - levelTextures[i].Height * scala / 2, levelTextures[i].Width * scala + 4, levelTextures[i].Height * scala + 4), doHeh);
+                    Game1.game.spriteBatch.Draw(levelBack, new Rectangle(levelX - 2, levelY - 2 - levelTextures[i].Height * scale / 2, levelTextures[i].Width * scale + 4, levelTextures[i].Height * scale + 4), frameColor);
 
-                    Game1.game.spriteBatch.DrawString(font, "#" + (i + 1), new Vector2(levelX + levelTextures[i].Width - font.MeasureString("#" + (i + 1)).X * .5f, levelY + 32 * scala + 8), doHeh);
+                    Game1.game.spriteBatch.DrawString(font, "#" + (i + 1), new Vector2(levelX + levelTextures[i].Width - font.MeasureString("#" + (i + 1)).X * .5f, levelY + 32 * scale + 8), frameColor);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.Draw(levelBack, new Rectangle(levelX - 2, levelY - 2 - Game1.game.editor.textures[i - offLimitsLevels].Height * scala / 2, Game1.game.editor.textures[i - offLimitsLevels].Width * scala + 4, Game1.game.editor.textures[i - offLimitsLevels].Height * scala + 4), doHeh);
+                    Game1.game.spriteBatch.Draw(levelBack, new Rectangle(levelX - 2, levelY - 2 - Game1.game.editor.textures[i - builtInLevels].Height * scale / 2, Game1.game.editor.textures[i - builtInLevels].Width * scale + 4, Game1.game.editor.textures[i - builtInLevels].Height * scale + 4), frameColor);
 
-                    Game1.game.spriteBatch.DrawString(font, "User #" + (i + 1 - offLimitsLevels), new Vector2(levelX + Game1.game.editor.textures[i - offLimitsLevels].Width - font.MeasureString("User #" + (i + 1 - offLimitsLevels)).X * .5f, levelY + 32 * scala + 8), doHeh);
+                    Game1.game.spriteBatch.DrawString(font, "User #" + (i + 1 - builtInLevels), new Vector2(levelX + Game1.game.editor.textures[i - builtInLevels].Width - font.MeasureString("User #" + (i + 1 - builtInLevels)).X * .5f, levelY + 32 * scale + 8), frameColor);
                 }
 
                 // The next unplayed built-in level gets the "next" overlay and later ones get
                 // "locked". The overlay is picked by thumbnail width (16, 32 or 64), so a
                 // thumbnail of any other width gets no overlay and its level picture is not drawn
                 // either.
-                if (i == Game1.game.gameData.highestLevel && i < offLimitsLevels)
+                if (i == Game1.game.gameData.highestLevel && i < builtInLevels)
                 {
                     if (levelTextures[i].Width == 16)
                     {
-                        Game1.game.spriteBatch.Draw(next16, new Rectangle(levelX, levelY - next16.Height * scala / 2, next16.Width * scala, next16.Height * scala), Color.White);
+                        Game1.game.spriteBatch.Draw(next16, new Rectangle(levelX, levelY - next16.Height * scale / 2, next16.Width * scale, next16.Height * scale), Color.White);
                     }
                     else if (levelTextures[i].Width == 32)
                     {
-                        Game1.game.spriteBatch.Draw(next32, new Rectangle(levelX, levelY - next32.Height * scala / 2, next32.Width * scala, next32.Height * scala), Color.White);
+                        Game1.game.spriteBatch.Draw(next32, new Rectangle(levelX, levelY - next32.Height * scale / 2, next32.Width * scale, next32.Height * scale), Color.White);
                     }
                     else if (levelTextures[i].Width == 64)
                     {
-                        Game1.game.spriteBatch.Draw(next64, new Rectangle(levelX, levelY - next64.Height * scala / 2, next64.Width * scala, next64.Height * scala), Color.White);
+                        Game1.game.spriteBatch.Draw(next64, new Rectangle(levelX, levelY - next64.Height * scale / 2, next64.Width * scale, next64.Height * scale), Color.White);
                     }
                 }
-                else if (i > Game1.game.gameData.highestLevel && i < offLimitsLevels)
+                else if (i > Game1.game.gameData.highestLevel && i < builtInLevels)
                 {
                     if (levelTextures[i].Width == 16)
                     {
-                        Game1.game.spriteBatch.Draw(locked16, new Rectangle(levelX, levelY - locked16.Height * scala / 2, locked16.Width * scala, locked16.Height * scala), Color.White);
+                        Game1.game.spriteBatch.Draw(locked16, new Rectangle(levelX, levelY - locked16.Height * scale / 2, locked16.Width * scale, locked16.Height * scale), Color.White);
                     }
                     else if (levelTextures[i].Width == 32)
                     {
-                        Game1.game.spriteBatch.Draw(locked32, new Rectangle(levelX, levelY - locked32.Height * scala / 2, locked32.Width * scala, locked32.Height * scala), Color.White);
+                        Game1.game.spriteBatch.Draw(locked32, new Rectangle(levelX, levelY - locked32.Height * scale / 2, locked32.Width * scale, locked32.Height * scale), Color.White);
                     }
                     else if (levelTextures[i].Width == 64)
                     {
-                        Game1.game.spriteBatch.Draw(locked64, new Rectangle(levelX, levelY - locked64.Height * scala / 2, locked64.Width * scala, locked64.Height * scala), Color.White);
+                        Game1.game.spriteBatch.Draw(locked64, new Rectangle(levelX, levelY - locked64.Height * scale / 2, locked64.Width * scale, locked64.Height * scale), Color.White);
                     }
                 }
-                else if (i < offLimitsLevels)
+                else if (i < builtInLevels)
                 {
-                    Game1.game.spriteBatch.Draw(levelTextures[i], new Rectangle(levelX, levelY - levelTextures[i].Height * scala / 2, levelTextures[i].Width * scala, levelTextures[i].Height * scala), Color.White);
+                    Game1.game.spriteBatch.Draw(levelTextures[i], new Rectangle(levelX, levelY - levelTextures[i].Height * scale / 2, levelTextures[i].Width * scale, levelTextures[i].Height * scale), Color.White);
                 }
                 else
                 {
-                    Game1.game.spriteBatch.Draw(Game1.game.editor.textures[i - offLimitsLevels], new Rectangle(levelX, levelY - Game1.game.editor.textures[i - offLimitsLevels].Height * scala / 2, Game1.game.editor.textures[i - offLimitsLevels].Width * scala, Game1.game.editor.textures[i - offLimitsLevels].Height * scala), Color.White);
+                    Game1.game.spriteBatch.Draw(Game1.game.editor.textures[i - builtInLevels], new Rectangle(levelX, levelY - Game1.game.editor.textures[i - builtInLevels].Height * scale / 2, Game1.game.editor.textures[i - builtInLevels].Width * scale, Game1.game.editor.textures[i - builtInLevels].Height * scale), Color.White);
                 }
 
-                if (i < offLimitsLevels)
+                if (i < builtInLevels)
                 {
-                    levelX += levelTextures[i].Width * scala + 20;
+                    levelX += levelTextures[i].Width * scale + 20;
                 }
                 else
                 {
-                    levelX += Game1.game.editor.textures[i - offLimitsLevels].Width * scala + 20;
+                    levelX += Game1.game.editor.textures[i - builtInLevels].Width * scale + 20;
                 }
             }
 

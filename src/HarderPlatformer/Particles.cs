@@ -58,9 +58,9 @@ namespace HarderPlatformer
         public void Spawn(Vector2 pos)
         {
             // Upper bound is exclusive, giving 20 to 39 drops per burst.
-            int num = Game1.game.random.Next(20, 40);
+            int dropCount = Game1.game.random.Next(20, 40);
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < dropCount; i++)
             {
                 // 0 to 627 hundredths, about 0 to 6.27 radians, which is nearly a full circle.
                 float dir = Game1.game.random.Next(628) * .01f;

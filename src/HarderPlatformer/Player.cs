@@ -224,8 +224,8 @@ namespace HarderPlatformer
 		}
 
 		/// <summary>
-		/// Unlike reset, this keeps the level timer's owner state and the theme art. It only
-		/// returns the player to the start.
+		/// Ends the death pause and returns the player to the start. Unlike reset, it leaves shrink
+		/// and velocity alone, as kill has already reset them.
 		/// </summary>
 		public void finishKill()
 		{
@@ -389,8 +389,8 @@ namespace HarderPlatformer
 			//Animations
 			if (Game1.game.theme == ArtTheme.Rainbow)
 			{
-				armRot += (float)Math.Abs(velocity.X) * (float)gameTime.ElapsedGameTime.TotalSeconds / 32;
-				legRot += (float)Math.Abs(velocity.X) * (float)gameTime.ElapsedGameTime.TotalSeconds / 32;
+				armRot += Math.Abs(velocity.X) * (float)gameTime.ElapsedGameTime.TotalSeconds / 32;
+				legRot += Math.Abs(velocity.X) * (float)gameTime.ElapsedGameTime.TotalSeconds / 32;
 
 				if (velocity.X < 0)
 				{

@@ -142,11 +142,11 @@ namespace AvatarRun
         {
             // Frame rate follows player speed, and 5.5 maps to the base 35 fps. Run uses 75% of
             // the deviation and Jump uses 30%, so at speed 11 Run is 61 fps and Jump is 45 fps.
-            int tempSpeed = 35+(int)(((speed / 5.5f * 35)-35)*0.75);
-            animations[AvatarAnims.Run].FramesPerSecond = tempSpeed;
+            int framesPerSecond = 35+(int)(((speed / 5.5f * 35)-35)*0.75);
+            animations[AvatarAnims.Run].FramesPerSecond = framesPerSecond;
 
-            tempSpeed = 35 + (int)(((speed / 5.5f * 35) - 35) * 0.3);
-            animations[AvatarAnims.Jump].FramesPerSecond = tempSpeed;
+            framesPerSecond = 35 + (int)(((speed / 5.5f * 35) - 35) * 0.3);
+            animations[AvatarAnims.Jump].FramesPerSecond = framesPerSecond;
         }
 
         void AvatarAnimationController_AvatarEnd(object sender, EventArgs e)

@@ -5,7 +5,7 @@ namespace AvatarRun
 {
     public class AvatarAnimationReader : ContentTypeReader<AvatarAnimationEx>
     {
-        public const int BoneCount = 71;
+        public const int BoneCount = AvatarAnimationEx.BoneCount;
 
         /// <summary>
         /// Builds one SFrame per bone, each holding frameCount rotations and translations.

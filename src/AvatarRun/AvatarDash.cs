@@ -46,7 +46,7 @@ namespace AvatarRun
         GamePadState currentGamePadState;
         GamePadState lastGamePadState;
         Effect blurEffect, singleEffect;
-        Texture2D foam, waterNorm1, skyPlane, waterTint, mountainRange;
+        Texture2D foam, waterNormal, skyPlane, waterTint, mountainRange;
         TextureCube skyCube;
         Song beachSong, mountainSong;
         int currentSong;
@@ -70,7 +70,7 @@ namespace AvatarRun
 
         Texture2D gameOverText, timesUpText;
 
-        #region Starfield Variables
+        #region Islands
         public Random random = new Random();
 
         MeshTexture island;
@@ -80,7 +80,7 @@ namespace AvatarRun
         Texture2D blackTexture;
 
 
-        #endregion Starfield Variables
+        #endregion Islands
 
 
         float gameOverTimer;
@@ -107,9 +107,9 @@ namespace AvatarRun
             graphics.PreferredBackBufferHeight = 720;
             graphics.PreferMultiSampling = true;
 
-            HighscoreComponent Highscore = new HighscoreComponent(mainGame, null, "AvatarDash");
-            Highscore.Initialize();
-            this.Components.Add(Highscore);
+            HighscoreComponent highscore = new HighscoreComponent(mainGame, null, "AvatarDash");
+            highscore.Initialize();
+            this.Components.Add(highscore);
 
             game = this;
             IsFixedTimeStep = false;
@@ -265,7 +265,7 @@ namespace AvatarRun
             skyPlane = Content.Load<Texture2D>("AvatarDash/skyPlane");
             mountainRange = Content.Load<Texture2D>("AvatarDash/mountains");
             foam = Content.Load<Texture2D>("AvatarDash/foam");
-            waterNorm1 = Content.Load<Texture2D>("AvatarDash/waterNorm2");
+            waterNormal = Content.Load<Texture2D>("AvatarDash/waterNorm2");
             waterTint = Content.Load<Texture2D>("AvatarDash/waterTint");
 
             beachSong = Content.Load<Song>("AvatarDash/Sound/Chee Zee Beach");
@@ -296,7 +296,7 @@ namespace AvatarRun
             // The texture is taken from the model's BasicEffect before the effect is swapped out
             // on the next line. The order matters because afterwards the texture can no longer be
             // read from the mesh part.
-            island.texture = ((BasicEffect)((ModelMeshPart)islandMesh.Meshes[0].MeshParts[0]).Effect).Texture;
+            island.texture = ((BasicEffect)islandMesh.Meshes[0].MeshParts[0].Effect).Texture;
 
             island.mesh.MeshParts[0].Effect = effect;
 
@@ -337,8 +337,8 @@ namespace AvatarRun
             Model tripleSpringMesh = Content.Load<Model>("AvatarDash/tripleSpringMesh");
             Texture2D tripleSpring = Content.Load<Texture2D>("AvatarDash/spring");
 
-            Model tumbleweedMesh = Content.Load<Model>("AvatarDash/breakableCoconut");
-            Texture2D tumblerweed = Content.Load<Texture2D>("AvatarDash/coconut");
+            Model breakableCoconutMesh = Content.Load<Model>("AvatarDash/breakableCoconut");
+            Texture2D coconut = Content.Load<Texture2D>("AvatarDash/coconut");
 
             Model breakableCheeseMesh = Content.Load<Model>("AvatarDash/breakableCheese");
             Texture2D breakableCheese = Content.Load<Texture2D>("AvatarDash/cheeseTex");
@@ -612,8 +612,8 @@ namespace AvatarRun
                             {
                                 // Islands spawn about every half second per unit of speed (speed
                                 // is negative, so it is negated). They appear 180 to 189 units
-                                // ahead of the leading live player. Z is a depth of 50 to 69, and
-                                // W is a rotation of 0 to 6.27 radians.
+                                // ahead of player 1, or of player 2 once player 1 is out. Z is a
+                                // depth of 50 to 69, and W is a rotation of 0 to 6.27 radians.
                                 islandSpawn = -players[0].speed * 0.5f;
                                 islands.Add(new Vector4(-random.Next(10) + players[0].position.X - 180, 0, random.Next(20) + 50,
                                     random.Next(628) * 0.01f));
@@ -669,7 +669,7 @@ namespace AvatarRun
                         shark.Update(gameTime);
                     }
 
-                    float rightmostPos = -10000000;
+                    float rearmostX = -10000000;
                     for (int i = 0; i < players.Count; i++)
                     {
                         // The shark leaps when its fin is within half the player's speed of the
@@ -678,11 +678,10 @@ namespace AvatarRun
                         {
                             shark.Jump(-players[i].speed);
                         }
-                        // Despite the name, this is the live player furthest behind, since
-                        // progress is toward negative X. Platforms wholly behind that player can
-                        // be recycled.
-                        if (players[i].position.X > rightmostPos && !players[i].gameOver)
-                            rightmostPos = players[i].position.X;
+                        // The live player furthest behind, since progress is toward negative X.
+                        // Platforms wholly behind that player can be recycled.
+                        if (players[i].position.X > rearmostX && !players[i].gameOver)
+                            rearmostX = players[i].position.X;
 
                     }
                     //platforms update
@@ -690,7 +689,7 @@ namespace AvatarRun
                     {
                         platforms[i].Update(gameTime);
                         float platMin = platforms[i].collision.Min.X;
-                        if (platMin > rightmostPos)
+                        if (platMin > rearmostX)
                         {
                             for (int pl = 0; pl < players.Count; pl++)
                             {
@@ -798,9 +797,8 @@ namespace AvatarRun
 
                     for (int i = deoderant.Count - 1; i >= 0; i--)
                     {
-                        // Deletion needs both slots flagged, even in single-player, so the second
-                        // slot must be set by the obstacle's own logic there. The Count check
-                        // guards against reading after the list empties.
+                        // Removal needs both slots flagged; in single-player nothing sets the second
+                        // slot, so pickups stay in the list.
                         if (deoderant.Count > 0 && deoderant[i].deletable[0] && deoderant[i].deletable[1])
                         {
                             deoderant.RemoveAt(i);
@@ -964,7 +962,7 @@ namespace AvatarRun
                         waterEffect.Parameters["EyePos"].SetValue(players[p].camera.Position);
 
                         mainGame.GraphicsDevice.Textures[0] = foam;
-                        mainGame.GraphicsDevice.Textures[1] = waterNorm1;
+                        mainGame.GraphicsDevice.Textures[1] = waterNormal;
                         mainGame.GraphicsDevice.Textures[2] = waterTint;
 
                         waterPlane.Meshes[0].Draw();
@@ -1013,7 +1011,7 @@ namespace AvatarRun
 
                         }
                     }
-                    //draw stringly score popups
+                    //draw the score popups
                     for (int i = 0; i < players[p].scorePopups.Count; i++)
                     {
                         players[p].scorePopups[i].Draw(players[p].camera);
@@ -1052,7 +1050,7 @@ namespace AvatarRun
                 }
 
                 // Sets the back buffer as target so the player views can be composited on it.
-                mainGame.GraphicsDevice.SetRenderTarget((RenderTarget2D)null);
+                mainGame.GraphicsDevice.SetRenderTarget(null);
                 if (players.Count > 0)
                 {
 

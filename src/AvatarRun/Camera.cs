@@ -148,7 +148,7 @@ namespace AvatarRun
         public void Update(GameTime gameTime)
         {
             float amount = MathHelper.Clamp(cameraSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds, 0, 1);
-            MoveBy(Vector3.Lerp(position, destination, amount));
+            MoveWithTarget(Vector3.Lerp(position, destination, amount));
 
             shake.X = ((float)random.NextDouble() * 2 - 1) * shakeAmount * ShakeDistance;
             shake.Y = ((float)random.NextDouble() * 2 - 1) * shakeAmount * ShakeDistance;
@@ -160,11 +160,11 @@ namespace AvatarRun
         /// </summary>
         public void forceFinishMove()
         {
-            MoveBy(destination);
+            MoveWithTarget(destination);
             UpdateView();
         }
 
-        void MoveBy(Vector3 newPosition)
+        void MoveWithTarget(Vector3 newPosition)
         {
             target.X += newPosition.X - position.X;
             target.Y += newPosition.Y - position.Y;

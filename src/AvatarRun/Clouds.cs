@@ -48,13 +48,13 @@ namespace AvatarRun
         {
             effect = AvatarDash.game.Content.Load<Effect>("AvatarDash/SimpleEffect");
 
-            Model cloudTemp = AvatarDash.game.Content.Load<Model>("AvatarDash/cloud");
+            Model cloudModel = AvatarDash.game.Content.Load<Model>("AvatarDash/cloud");
             // All four clouds share one mesh and effect. Only the texture, cloud1 to cloud4,
             // differs.
             for (int i = 0; i < 4; i++)
             {
                 MeshTexture cloud = new MeshTexture();
-                cloud.mesh = cloudTemp.Meshes[0];
+                cloud.mesh = cloudModel.Meshes[0];
                 cloud.mesh.MeshParts[0].Effect = effect;
                 cloud.texture = AvatarDash.game.Content.Load<Texture2D>("AvatarDash/cloud" + (i + 1).ToString());
                 clouds.Add(cloud);

@@ -181,7 +181,7 @@ namespace AvatarRun
             effect.Parameters["View"].SetValue(camera.View);
             effect.Parameters["Projection"].SetValue(camera.Projection);
             effect.Parameters["LightDir"].SetValue(new Vector3(0, 1, -1));
-            effect.Parameters["WaterTint"].SetValue((float)0);
+            effect.Parameters["WaterTint"].SetValue(0f);
             effect.CurrentTechnique.Passes[0].Apply();
             AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = texture;
 

@@ -409,22 +409,22 @@ namespace AvatarRun
 
             if (currentScreen == Screens.MainMenu)
             {
-                // maxButtons is the last valid index. In the full game the buy button is hidden,
-                // leaving 0 to 4, and 4 is drawn as "return". In trial mode the range is 0 to 5.
-                int maxButtons = 4;
+                // In the full game the buy button is hidden, leaving 0 to 4, and 4 is drawn as
+                // "return". In trial mode the range is 0 to 5.
+                int lastButton = 4;
                 if (Guide.IsTrialMode)
                 {
-                    maxButtons = 5;
+                    lastButton = 5;
                 }
                 // The selection wraps at both ends. updateButtonSelection can move it by more than
                 // one step in a frame if several pads press together.
-                if (currentButton > maxButtons)
+                if (currentButton > lastButton)
                 {
                     currentButton = 0;
                 }
                 else if (currentButton < 0)
                 {
-                    currentButton = maxButtons;
+                    currentButton = lastButton;
                 }
 
                 if (checkAcceptButton() != -1)
@@ -638,7 +638,7 @@ namespace AvatarRun
                 if (currentButton == 0)
                 {
                     islandSpeed = 1;
-                    themeSelectRotation[0] += 1 * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    themeSelectRotation[0] += (float)gameTime.ElapsedGameTime.TotalSeconds;
                     if (mountainSpeed > 0)
                     {
                         themeSelectRotation[1] += mountainSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
@@ -648,7 +648,7 @@ namespace AvatarRun
                 else
                 {
                     mountainSpeed = 1;
-                    themeSelectRotation[1] += 1 * (float)gameTime.ElapsedGameTime.TotalSeconds;
+                    themeSelectRotation[1] += (float)gameTime.ElapsedGameTime.TotalSeconds;
                     if (islandSpeed > 0)
                     {
                         themeSelectRotation[0] += islandSpeed * (float)gameTime.ElapsedGameTime.TotalSeconds;
@@ -757,7 +757,7 @@ namespace AvatarRun
                 if (checkButton(Buttons.X) != -1)
                 {
                     // X swaps between the online and local lists and reloads the scores.
-                    updateScores(getOnlineScores == true ? false : true);
+                    updateScores(!getOnlineScores);
                 }
                 if (checkBackButton() != -1)
                 {
@@ -1043,7 +1043,7 @@ namespace AvatarRun
 
                     // The burst spins around its centre (512, 512 in texture pixels) at twice its
                     // size, anchored at (470, 500).
-                    AvatarDash.game.spriteBatch.Draw(burst, new Vector2(640 - 170, 640 - 140), null, Color.White, burstRot, new Vector2(512, 512), 2, SpriteEffects.None, 0);
+                    AvatarDash.game.spriteBatch.Draw(burst, new Vector2(470, 500), null, Color.White, burstRot, new Vector2(512, 512), 2, SpriteEffects.None, 0);
 
                     AvatarDash.game.spriteBatch.Draw(foreground, Vector2.Zero, menuColor);
                 }
@@ -1204,9 +1204,8 @@ namespace AvatarRun
             }
             else if (currentScreen == Screens.Buy)
             {
-                Vector2 temp = windowCenter;
                 Vector2 origin = new Vector2(buyGameScreen.Width * 0.5f, buyGameScreen.Height * 0.5f);
-                AvatarDash.game.spriteBatch.Draw(buyGameScreen, temp, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
+                AvatarDash.game.spriteBatch.Draw(buyGameScreen, windowCenter, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
 
             }
             else if (currentScreen == Screens.ThemeSelect)
@@ -1249,7 +1248,7 @@ namespace AvatarRun
                     effect.Parameters["World"].SetValue(islandWorld);
                     // The texture captured at load is bound again for each mesh because all meshes
                     // share one effect.
-                    AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = (Texture)themeSelectModels[0][i].texture;
+                    AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = themeSelectModels[0][i].texture;
  
                     themeSelectModels[0][i].mesh.Draw();
                 }
@@ -1257,7 +1256,7 @@ namespace AvatarRun
                 for (int i = 0; i < themeSelectModels[1].Count; i++)
                 {
                     effect.Parameters["World"].SetValue(mountainWorld);
-                    AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = (Texture)themeSelectModels[1][i].texture;
+                    AvatarDash.game.mainGame.GraphicsDevice.Textures[0] = themeSelectModels[1][i].texture;
 
                     themeSelectModels[1][i].mesh.Draw();
                 }
@@ -1369,15 +1368,13 @@ namespace AvatarRun
             }
             else if (currentScreen == Screens.CantBuy)
             {
-                Vector2 temp = windowCenter;
                 Vector2 origin = new Vector2(buyGameScreen.Width * 0.5f, cantBuy.Height * 0.5f);
-                AvatarDash.game.spriteBatch.Draw(cantBuy, temp, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
+                AvatarDash.game.spriteBatch.Draw(cantBuy, windowCenter, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
             }
             else if (currentScreen == Screens.Exit)
             {
-                Vector2 temp = windowCenter;
                 Vector2 origin = new Vector2(buyGameScreen.Width * 0.5f, exit.Height * 0.5f);
-                AvatarDash.game.spriteBatch.Draw(exit, temp, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
+                AvatarDash.game.spriteBatch.Draw(exit, windowCenter, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
             }
             else if (currentScreen == Screens.HelpOptions)
             {
@@ -1446,9 +1443,8 @@ namespace AvatarRun
             }
             else if (currentScreen == Screens.Help)
             {
-                Vector2 temp = windowCenter;
                 Vector2 origin = new Vector2(buyGameScreen.Width * 0.5f, help.Height * 0.5f);
-                AvatarDash.game.spriteBatch.Draw(help, temp, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
+                AvatarDash.game.spriteBatch.Draw(help, windowCenter, null, Color.White, 0, origin, 1f, SpriteEffects.None, 0);
             }
             else if (currentScreen == Screens.Highscores)
             {
@@ -1458,24 +1454,24 @@ namespace AvatarRun
                 {
                     if (getOnlineScores)
                     {
-                        AvatarDash.game.spriteBatch.Draw(scoreScreen_online, new Vector2(640, 300), null, Color.White, 0,
+                        AvatarDash.game.spriteBatch.Draw(scoreScreen_online, windowCenter, null, Color.White, 0,
                             new Vector2(scoreScreen.Width, scoreScreen.Height) * .5f, 1.0f, SpriteEffects.None, 0);
                     }
                     else
                     {
-                        AvatarDash.game.spriteBatch.Draw(scoreScreen_local, new Vector2(640, 300), null, Color.White, 0,
+                        AvatarDash.game.spriteBatch.Draw(scoreScreen_local, windowCenter, null, Color.White, 0,
                             new Vector2(scoreScreen.Width, scoreScreen.Height) * .5f, 1.0f, SpriteEffects.None, 0);
                     }
                 }
                 else
                 {
-                    AvatarDash.game.spriteBatch.Draw(emptyScoreScreen, new Vector2(640, 300), null, Color.White, 0,
+                    AvatarDash.game.spriteBatch.Draw(emptyScoreScreen, windowCenter, null, Color.White, 0,
                         new Vector2(emptyScoreScreen.Width, emptyScoreScreen.Height) * .5f, 1.0f, SpriteEffects.None, 0);
                 }
 
                 if (numberScores == 0)
                 {
-                    AvatarDash.game.spriteBatch.DrawString(AvatarDash.game.bigFont, "No highscores yet\n       Go Dash!", new Vector2(640, 300), Color.White, 0,
+                    AvatarDash.game.spriteBatch.DrawString(AvatarDash.game.bigFont, "No highscores yet\n       Go Dash!", windowCenter, Color.White, 0,
                         AvatarDash.game.bigFont.MeasureString("No highscores yet\n       Go Dash!") * 0.5f, 1, SpriteEffects.None, 0);
                 }
                 else
@@ -1493,7 +1489,7 @@ namespace AvatarRun
             }
             else if (currentScreen == Screens.ClearScores)
             {
-                AvatarDash.game.spriteBatch.Draw(confirmClearScoresScreen, new Vector2(640, 300), null, Color.White, 0,
+                AvatarDash.game.spriteBatch.Draw(confirmClearScoresScreen, windowCenter, null, Color.White, 0,
                     new Vector2(confirmClearScoresScreen.Width, confirmClearScoresScreen.Height) * .5f, 1.0f, SpriteEffects.None, 0);
             }
 

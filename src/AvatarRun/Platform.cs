@@ -196,14 +196,14 @@ namespace AvatarRun
                 state.collapsing = false;
                 state.collapseHeight = height;
 
-                Vector3 tmpi = position;
-                tmpi.Z += height;
-                tmpi.X -= 0.25f;
-                state.position = tmpi;
+                Vector3 statePos = position;
+                statePos.Z += height;
+                statePos.X -= 0.25f;
+                state.position = statePos;
                 // Scale, then translate, then rotate a quarter turn about X. The translation is
                 // applied before the rotation, so the Z offset here comes out as height above the
                 // ground once rotated. Update rebuilds this world matrix with the same order.
-                state.collapseWorld = Matrix.CreateScale(new Vector3(2, 2, 2)) * Matrix.CreateTranslation(tmpi) * Matrix.CreateRotationX(-1.57f);
+                state.collapseWorld = Matrix.CreateScale(new Vector3(2, 2, 2)) * Matrix.CreateTranslation(statePos) * Matrix.CreateRotationX(-1.57f);
                 // One entry for each of the four PlayerIndex values. getHeight, getCollision and
                 // Update only see players that have an entry.
                 for (int i = 0; i < 4; i++)
@@ -349,7 +349,7 @@ namespace AvatarRun
             VertexPositionColor lbr = new VertexPositionColor(new Vector3(position.X + (-1.0f) * posAdj.X, position.Y + (-15.0f) * posAdj.Y, position.Z + -4.0f * posAdj.Z), Color.Gray);
             VertexPositionColor lbl = new VertexPositionColor(new Vector3(position.X + 0.00f * posAdj.X, position.Y + (-15.0f) * posAdj.Y, position.Z + -4.0f * posAdj.Z), Color.Gray);
             VertexPositionColor bbr = new VertexPositionColor(new Vector3(position.X + (-1.0f) * posAdj.X, position.Y + 0.0f * posAdj.Y, position.Z + 4.0f * posAdj.Z), Color.White);
-            VertexPositionColor bbl = new VertexPositionColor(new Vector3(position.X + 00f * posAdj.X, position.Y + 0.0f * posAdj.Y, position.Z + 4.0f * posAdj.Z), Color.White);
+            VertexPositionColor bbl = new VertexPositionColor(new Vector3(position.X + 0.00f * posAdj.X, position.Y + 0.0f * posAdj.Y, position.Z + 4.0f * posAdj.Z), Color.White);
             VertexPositionColor lfr = new VertexPositionColor(new Vector3(position.X + (-1.0f) * posAdj.X, position.Y + (-15.0f) * posAdj.Y, position.Z + 4.0f * posAdj.Z), Color.White);
             VertexPositionColor lfl = new VertexPositionColor(new Vector3(position.X + 0.00f * posAdj.X, position.Y + (-15.0f) * posAdj.Y, position.Z + 4.0f * posAdj.Z), Color.White);
 
@@ -487,17 +487,15 @@ namespace AvatarRun
                     effect.Parameters["FogTint"].SetValue(1.0f);
                 }
 
-                // The flag is true whenever the player has an entry, whether or not that state is
-                // actually collapsing. A state that has not started collapsing still holds the
-                // start matrix.
-                bool collapsing = false;
+                // A state that has not started collapsing still holds the start matrix.
+                bool hasState = false;
                 if (collapseState.ContainsKey(id))
                 {
-                    collapsing = true;
+                    hasState = true;
                     effect.Parameters["World"].SetValue(collapseState[id].collapseWorld);
                 }
 
-                if (!collapsing)
+                if (!hasState)
                 {
                     effect.Parameters["World"].SetValue(woodPlatWorld);
                 }

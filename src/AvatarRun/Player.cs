@@ -28,7 +28,7 @@ namespace AvatarRun
         /// <summary>
         /// Player's position
         /// </summary>
-        public Vector3 position = new Vector3(0.0f, CameraDefaultDistance, 0.0f);
+        public Vector3 position = new Vector3(0.0f, 12.0f, 0.0f);
         /// <summary>
         /// Player's acceleration
         /// </summary>
@@ -169,8 +169,8 @@ namespace AvatarRun
         //temporary variables.
         float cameraLeft;
         float cameraUp;
-        float cameraArc = (float)Math.PI / 20.0f;
-        float cameraRotation = (float)Math.PI;
+        float cameraArc = CameraDefaultArc;
+        float cameraRotation = CameraDefaultRotation;
         float cameraDistance = CameraDefaultDistance;
 
         //gamePad last state
@@ -580,7 +580,7 @@ namespace AvatarRun
             }
             // The camera rises with the player's height above the ground, but only by a fraction
             // of it: 0.3, or 0.6 in split screen. It never goes below ground plus cameraUp.
-            cameraPos.Y += groundHeight + cameraUp + (float)Math.Max((position.Y - groundHeight) * heightScale, 0.0f);
+            cameraPos.Y += groundHeight + cameraUp + Math.Max((position.Y - groundHeight) * heightScale, 0.0f);
             cameraPos.Z -= 7f;
 
             camera.MoveTo(cameraPos, cameraUp);
@@ -741,11 +741,11 @@ namespace AvatarRun
             //reduce gravity and increase normal.
             jumpPower -= elapsed;
             acceleration.Y = 0;
-            // With jumpPower starting at 0.5 and CameraDefaultDistance at 12, the first frame sets
-            // velocity.Y to 12 * (0.25 + 0.75) = 12. Holding A drains jumpPower by elapsed time,
+            // With jumpPower starting at 0.5, the first frame sets velocity.Y to
+            // 12 * (0.25 + 0.75) = 12. Holding A drains jumpPower by elapsed time,
             // so once it reaches 0 the lift is 12 * 0.75 = 9. Below 0 it keeps shrinking, but
             // UpdateAvatarMovement stops calling jump once jumpPower is no longer positive.
-            velocity.Y = CameraDefaultDistance * (jumpPower * 0.5f + 0.75f);
+            velocity.Y = 12.0f * (jumpPower * 0.5f + 0.75f);
         }
 
         /// <summary>
@@ -785,7 +785,7 @@ namespace AvatarRun
                             // points and adds to the combo. The combo resets only when a non-edge
                             // landing is on a different platform, so running on along the same
                             // platform keeps it.
-                            float distanceToEdge = (float)Math.Abs(position.X - AvatarDash.game.platforms[i].getCollision(index).Max.X);
+                            float distanceToEdge = Math.Abs(position.X - AvatarDash.game.platforms[i].getCollision(index).Max.X);
                             if (distanceToEdge < 1.25f)
                             {
                                 score += 50;
@@ -910,7 +910,7 @@ namespace AvatarRun
             // The shadow fades out as the player rises, fully gone at 2 units above the ground.
             // For example, 1 unit up gives 0.5. The value only goes above 1 when the player is
             // below groundHeight: up to 1.1 it is clamped to 1, and past 1.1 the shadow is hidden.
-            shadowFade = 1.0f - (float)Math.Min((double)(position.Y - groundHeight), 2.0) / 2.0f;
+            shadowFade = 1.0f - (float)Math.Min(position.Y - groundHeight, 2.0) / 2.0f;
             if (shadowFade > 1.1f)
             {
                 shadowFade = 0;
